@@ -1,0 +1,28 @@
+using System;
+using System.Linq.Expressions;
+
+namespace Ellenia.Core.Services.Model.Criteria
+{
+    [Serializable]
+    public class Or : ICriterion
+    {
+        private ICriterion lhs;
+        private ICriterion rhs;
+
+        public Or(ICriterion lhs, ICriterion rhs)
+        {
+            this.lhs = lhs;
+            this.rhs = rhs;
+        }
+
+        public ICriterion Lhs
+        {
+            get { return lhs; }
+        }
+
+        public ICriterion Rhs
+        {
+            get { return rhs; }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ellenia.Core.Services.Model
+{
+
+    public interface ICoreConfigurationService :  ICompanyService
+                                                , IDataLoaderService
+                                                , IUserService 
+                                                , ISchemeService
+                                                , ISettingsService
+    {
+        bool ConfigurationRequired();
+    }
+}

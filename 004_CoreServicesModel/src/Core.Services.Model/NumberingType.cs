@@ -1,0 +1,9 @@
+namespace Ellenia.Core.Services.Model
+{
+    public enum NumberingType
+    {
+        Yearly = 0,
+        Monthly = 1,
+        Daily = 2
+    }
+}
