@@ -48,6 +48,11 @@ namespace Ellenia.Core.Services.Model
         public const int CONFIG_SCHEMES_UPDATE = 65;
         public const int CONFIG_SCHEMES_DELETE = 66;
 
+        public enum Enum
+        {
+            Login = CONFIG_USERS_LOGIN
+        }
+
         public static IDictionary<int, string> Types
         {
             get

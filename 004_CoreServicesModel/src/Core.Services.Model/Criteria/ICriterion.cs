@@ -1,0 +1,9 @@
+namespace Ellenia.Core.Services.Model.Criteria
+{
+    /// <summary>
+    /// Kryterium filtrowania danych, tłumaczone przez usługi na zapytanie do bazy.
+    /// </summary>
+    public interface ICriterion
+    {
+    }
+}
