@@ -55,7 +55,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
 
             var checksum = Crc16Ccitt.ComputeChecksum(response.Skip(1).ToArray());
             response.Add(HASH);
-            response.AddRange(this._encoding.GetBytes(checksum.ToString("X2")));
+            response.AddRange(this._encoding.GetBytes(checksum.ToString("X4")));
 
             response.Add(ETX);
             return response.ToArray();
@@ -98,7 +98,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                     throw new Exception(this.GetErrorDescription(err));
                 }
 
-                var calculatedChcecksum = this._encoding.GetBytes(Crc16Ccitt.ComputeChecksum(bytesToProcess).ToString("X2"));
+                var calculatedChcecksum = this._encoding.GetBytes(Crc16Ccitt.ComputeChecksum(bytesToProcess).ToString("X4"));
                 var responseChecksum = bytes.Skip(lastHash + 1).Take(lastEtx - lastHash - 1);
 
                 if (!calculatedChcecksum.SequenceEqual(responseChecksum))

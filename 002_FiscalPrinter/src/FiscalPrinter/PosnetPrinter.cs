@@ -4,7 +4,6 @@ using System.Threading;
 using Ellenia.Core.Services.Model;
 using System.Linq;
 using Ellenia.Core.Services;
-using Ellenia.Core.Gui.Services;
 using System.Collections.Generic;
 using log4net;
 

@@ -1,0 +1,10 @@
+namespace Ellenia.Core.Gui.FiscalPrinter
+{
+    public class Cashstaterep : PosnetFrame
+    {
+        public Cashstaterep()
+            : base("cashstaterep")
+        {
+        }
+    }
+}

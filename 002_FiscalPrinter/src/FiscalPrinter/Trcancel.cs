@@ -1,0 +1,10 @@
+namespace Ellenia.Core.Gui.FiscalPrinter
+{
+    public class Trcancel : PosnetFrame
+    {
+        public Trcancel()
+            : base("trcancel")
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ellenia.Core.Gui.FiscalPrinter
+{
+    public class Trftrend : PosnetFrame
+    {
+        public Trftrend()
+            : base("trftrend")
+        {
+        }
+    }
+}

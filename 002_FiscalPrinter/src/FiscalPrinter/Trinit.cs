@@ -1,0 +1,10 @@
+namespace Ellenia.Core.Gui.FiscalPrinter
+{
+    public class Trinit : PosnetFrame
+    {
+        public Trinit(bool blockMode)
+            : base("trinit", new Parameter("bm", blockMode))
+        {
+        }
+    }
+}
