@@ -623,6 +623,7 @@ namespace Ellenia.Core.Services
                     {
                         entity = new PermissionProfile { Name = name, Permissions = permissions};
                     }
+                    entity.Permissions = permissions;
                     using (var txc = session.BeginTransaction())
                     {
                         session.SaveOrUpdate(entity);

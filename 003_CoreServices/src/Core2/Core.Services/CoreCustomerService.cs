@@ -212,7 +212,7 @@ namespace Ellenia.Core.Services
                 myBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.None;
                 myBinding.MessageEncoding = WSMessageEncoding.Mtom;
 
-                var myEndpoint = new EndpointAddress("https://wyszukiwarkaregon.stat.gov.pl/wsBIR/UslugaBIRzewnPubl.svc");
+                var myEndpoint = new EndpointAddress(System.Configuration.ConfigurationManager.AppSettings["BIR.Address"] ?? "https://wyszukiwarkaregon.stat.gov.pl/wsBIR/UslugaBIRzewnPubl.svc");
                 using (var client = new BIRService.UslugaBIRzewnPublClient(myBinding, myEndpoint))
                 {
                     client.Open();
