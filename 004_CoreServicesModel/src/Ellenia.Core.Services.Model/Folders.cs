@@ -74,6 +74,17 @@ namespace Ellenia.Core.Services.Model
             }
         }
 
+        public static void SetTemplatesUserPath(string path)
+        {
+            TemplatesUserPath = path;
+
+            try
+            {
+                if (!Directory.Exists(TemplatesUserPath))
+                    Directory.CreateDirectory(TemplatesUserPath);
+            }catch{}
+        }
+
         public static string DefaultBackupsPath
         {
             get { return UserDataPath + "Kopie\\"; }

@@ -104,8 +104,8 @@ namespace Ellenia.Core.Gui.Model.Config
             {
                 return new Dictionary<NumberingType, string>
                 {
-                    { NumberingType.NumberYear, "numer/rok" },
-                    { NumberingType.NumberMonthYear, "numer/miesiąc/rok" },
+                    { NumberingType.Yearly, "numer/rok" },
+                    { NumberingType.Monthly, "numer/miesiąc/rok" },
                 };
             }
         }

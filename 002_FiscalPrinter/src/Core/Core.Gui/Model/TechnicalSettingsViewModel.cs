@@ -222,7 +222,7 @@ namespace Ellenia.Core.Gui.Model
                         if (!IsValueSet) { settingsFile.Add(new XElement(XName.Get(config), newPath)); }
                         settingsFile.Save(configFile);
                         TemplateUserPath = newPath;
-                        Folders.SetBackupPath(TemplateUserPath);
+                        Folders.SetTemplatesUserPath(TemplateUserPath);
                     }
                     catch (Exception ex)
                     {

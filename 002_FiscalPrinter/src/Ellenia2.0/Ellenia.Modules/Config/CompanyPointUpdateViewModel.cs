@@ -27,12 +27,12 @@ namespace Ellenia.Core.Gui.Model.Config
         public CompanyPointUpdateViewModel()
             : this(new Company())
         {
-            this.Item.Address.Street = CharacterCasingConverter.ApplyCharacterCasting(this.Item.Address.Street);
+            this.Item.Address.Street = CharacterCasingConverter.ApplyCharacterCasing(this.Item.Address.Street);
         }
 
         public CompanyPointUpdateViewModel(Company item) : base(new CompanyPointUpdateView())
         {
-            item.Address.Street = CharacterCasingConverter.ApplyCharacterCasting(item.Address.Street);
+            item.Address.Street = CharacterCasingConverter.ApplyCharacterCasing(item.Address.Street);
             this.Item = item;
         }
         #endregion
@@ -43,7 +43,7 @@ namespace Ellenia.Core.Gui.Model.Config
             this._companyService = ServiceLocator.GetService<ICompanyService>();
 
             this.Symbol = this.Item.Symbol;
-            this.City = CharacterCasingConverter.ApplyCharacterCasting(this.Item.Address.City);
+            this.City = CharacterCasingConverter.ApplyCharacterCasing(this.Item.Address.City);
             this.PostCode = String.IsNullOrWhiteSpace(this.Item.Address.PostCode) ? null : this.Item.Address.PostCode.Replace("-", "");
             base.OnInitialize();
         }
@@ -61,7 +61,7 @@ namespace Ellenia.Core.Gui.Model.Config
             this.Item.Address.City = this.City;
             String postCode = GetRealValue(this.PostCode);
             this.Item.Address.PostCode = String.IsNullOrEmpty(postCode) ? null : $"{postCode.Substring(0, 2)}-{postCode.Substring(2)}";
-            this._companyService.UpdateCompany(this.Item, false, PrincipalHelper.Identity.Company.Id, PrincipalHelper.Identity.Name);
+            this._companyService.UpdateCompany(this.Item, PrincipalHelper.Identity.Company.Id, PrincipalHelper.Identity.Name);
             return base.OnSaving();
         }
 

@@ -1,0 +1,9 @@
+namespace Ellenia.Core.Gui.Model.Config
+{
+    /// <summary>
+    /// Okno edycji schematu umowy
+    /// </summary>
+    public interface ISchemeUpdateViewModel
+    {
+    }
+}
