@@ -16,11 +16,19 @@ namespace Ellenia.Core.Gui.Helpers
         }
 
         /// <summary>
-        /// Przepisuje wartość ustawienia do zarejestrowanych <see cref="CoreSettings"/> (właściwość o nazwie stałej z CoreIdentifiers).
+        /// Przepisuje wartość ustawienia do zarejestrowanych <see cref="CoreSettings"/>.
         /// </summary>
         public void Refresh(Setting setting)
         {
-            var settings = ServiceLocator.GetService<CoreSettings>();
+            Apply(ServiceLocator.GetService<CoreSettings>(), setting);
+        }
+
+        /// <summary>
+        /// Przepisuje wartość ustawienia do właściwości <see cref="CoreSettings"/> o nazwie stałej z CoreIdentifiers,
+        /// a nazwę wybranego elementu listy do właściwości z przyrostkiem "Name" (port COM).
+        /// </summary>
+        public static void Apply(CoreSettings settings, Setting setting)
+        {
             var field = typeof(CoreSettings.CoreIdentifiers).GetFields().FirstOrDefault(x => x.IsLiteral && (int)x.GetRawConstantValue() == setting.Id);
             var property = field == null ? null : typeof(CoreSettings).GetProperty(field.Name);
             if (property == null)

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Ellenia.Core.Gui.Helpers;
+using Ellenia.Core.Gui.Model;
+using Ellenia.Core.Gui.Model.Config;
+using Ellenia.Core.Services.Model;
+using Ellenia.Core.Services.Model.Security;
+
+namespace Ellenia.Pawnshop.Gui.Services
+{
+    /// <summary>
+    /// Moduły programu: klienci, firma (użytkownicy i punkty) oraz ustawienia.
+    /// </summary>
+    public class PawnshopModulesProvider : IModulesProvider
+    {
+        public IList<Module> GetEmergencyModules()
+        {
+            return new List<Module>();
+        }
+
+        public IEnumerable<Module> GetStandardModules()
+        {
+            yield return new Module("Klienci", "Kartoteka klientów", null, new List<Option>
+            {
+                new Option("Klienci", "Kartoteka klientów", CorePermissions.CUSTOMERS, new CustomersViewModel(false, ServiceLocator.GetService<CoreSettings>))
+            });
+            yield return new Module("Firma", "Użytkownicy i punkty obsługi klienta", null, new List<Option>
+            {
+                new Option("Firma", "Użytkownicy i punkty obsługi klienta", CorePermissions.CONFIG, new CompanyViewModel(PawnshopMaintenanceService.Permissions))
+            });
+            yield return new Module("Ustawienia", "Ustawienia programu", null, new List<Option>
+            {
+                new Option("Ustawienia", "Ustawienia programu", CorePermissions.CONFIG_SETTINGS, new SettingsViewModel(new CoreSettingsHelper()))
+            });
+        }
+    }
+}
