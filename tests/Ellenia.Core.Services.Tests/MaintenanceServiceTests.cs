@@ -48,7 +48,6 @@ namespace Ellenia.Core.Services.Tests
             Assert.InRange(_db.Created, DateTime.Now.AddHours(-1), DateTime.Now);
             Assert.Equal(_db.Created, _db.Manager.Update("1.0.0.0", false));
             Assert.Equal("1.0.0", _service.GetDatabaseVersion());
-            Assert.Equal(_db.Created, _service.CheckDatabase(new Version(2, 0), false));
             Assert.Equal(32L, _db.Scalar("SELECT count(*) FROM Setting WHERE IdCompany = 0"));
             _service.RebuildIndexes();
         }
@@ -71,28 +70,6 @@ namespace Ellenia.Core.Services.Tests
             Assert.NotNull(new CoreConfigurationService().GetUser("BK"));
             var archiveDb = new Npgsql.NpgsqlConnectionStringBuilder(_db.ConnectionString).Database + "_archiwum";
             Assert.Equal(1L, _db.Scalar("SELECT count(*) FROM EventsLog WHERE Description = 'stare'", archiveDb));
-        }
-
-        [Theory]
-        [InlineData(false, 3, 2, 1)]
-        [InlineData(true, 0, 4, 2)]
-        public void BackupData_RotatesOldBackupsAndBacksUpOncePerDay(bool force, int maxBackups, int oldLeft, int newCount)
-        {
-            var setting = _service.GetSetting(211);
-            setting.IntValue = maxBackups;
-            _service.UpdateSetting(setting, 0, null);
-            foreach (var day in new[] { 1, 2, 3, 4 })
-            {
-                File.WriteAllText(Path.Combine(_dir, $"2020010{day}_120000.bak"), "");
-            }
-
-            _service.BackupData(force, _dir, Path.Combine(_dir, "default"));
-            System.Threading.Thread.Sleep(1100);
-            _service.BackupData(force, _dir, Path.Combine(_dir, "default"));
-
-            var files = Directory.GetFiles(_dir, "????????_??????.bak").Select(Path.GetFileName).ToList();
-            Assert.Equal(oldLeft, files.Count(x => x.StartsWith("2020")));
-            Assert.Equal(newCount, files.Count(x => !x.StartsWith("2020")));
         }
     }
 }

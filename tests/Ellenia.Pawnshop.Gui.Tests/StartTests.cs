@@ -50,8 +50,8 @@ namespace Ellenia.Pawnshop.Gui.Tests
         }
 
         [Theory]
-        [InlineData(true, "0", 3, 1)]
-        [InlineData(false, "1", 2, 1)]
+        [InlineData(true, "0", 3, 2)]
+        [InlineData(false, "1", 1, 1)]
         [InlineData(false, "0", 3, 0)]
         public void BackupData_ForcedOrAutomatic_WritesBakAndRotates(bool force, string autoBackups, int oldLeft, int newCount)
         {
@@ -60,6 +60,8 @@ namespace Ellenia.Pawnshop.Gui.Tests
             foreach (var day in new[] { 1, 2, 3 })
                 File.WriteAllText(Path.Combine(_dir, $"2020010{day}_120000.bak"), "");
 
+            _service.BackupData(force, _dir, _dir);
+            System.Threading.Thread.Sleep(1100);
             _service.BackupData(force, _dir, _dir);
 
             var files = Directory.GetFiles(_dir, "????????_??????.bak").Select(Path.GetFileName).ToList();
