@@ -3,14 +3,16 @@
 // WS-Addressing). An HttpListener on https://127.0.0.1:<port>/wsBIR/UslugaBIRzewnPubl.svc (port: first argument,
 // default 44380) reads the MTOM request and answers Zaloguj, DaneSzukaj (by NIP), DanePobierzPelnyRaport and Wyloguj
 // from BirRegistry.xml as the real service does: a wrong key gives an empty session id, a missing or unknown session id
-// in the "sid" HTTP header or an unknown NIP/REGON gives an empty result. Under Mono, HttpListener takes its certificate
-// from ~/.config/.mono/httplistener/<port>.cer and <port>.pvk (made by .ci/run). Mono's WCF ServiceHost is not used: it
+// in the "sid" HTTP header or an unknown NIP/REGON gives an empty result. Under Mono the certificate is BirRegistry.pfx
+// beside this assembly (made by .ci/run), else Mono's ~/.config/.mono/httplistener/<port>.cer and <port>.pvk; under
+// .NET Framework, the one bound to the port (netsh http add sslcert). Mono's WCF ServiceHost is not used: it
 // rejects what Mono's WCF client sends (two Content-Type headers, "MIME content type header is invalid").
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -40,7 +42,11 @@ namespace BirRegistry
         public static HttpListener Start(int port)
         {
             _data = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BirRegistry.xml"));
-            var listener = new HttpListener();
+            var pfx = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BirRegistry.pfx");
+            var mono = Type.GetType("Mono.Security.Interface.MonoTlsProviderFactory, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
+            var listener = mono != null && File.Exists(pfx)
+                ? (HttpListener)mono.GetMethod("CreateHttpListener").Invoke(null, new object[] { new X509Certificate2(pfx, ""), null, null })
+                : new HttpListener();
             listener.Prefixes.Add(string.Format("https://127.0.0.1:{0}/", port));
             listener.Start();
             new Thread(() =>
