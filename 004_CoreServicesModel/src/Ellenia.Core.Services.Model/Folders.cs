@@ -74,17 +74,6 @@ namespace Ellenia.Core.Services.Model
             }
         }
 
-        public static void SetTemplatesUserPath(string path)
-        {
-            TemplatesUserPath = path;
-
-            try
-            {
-                if (!Directory.Exists(TemplatesUserPath))
-                    Directory.CreateDirectory(TemplatesUserPath);
-            }catch{}
-        }
-
         public static string DefaultBackupsPath
         {
             get { return UserDataPath + "Kopie\\"; }
@@ -92,7 +81,7 @@ namespace Ellenia.Core.Services.Model
 
         public static string UserDataPath { get; private set; }
         public static string BackupsPath { get; private set; }
-        public static string TemplatesUserPath { get; private set; }
+        public static string TemplatesUserPath { get; set; }
         public static string TemplatesPath { get; private set; }
         public static string TemporaryPath { get; private set; }
         public static string ExportsPath { get; private set; }

@@ -222,7 +222,7 @@ namespace Ellenia.Core.Gui.Model
                         if (!IsValueSet) { settingsFile.Add(new XElement(XName.Get(config), newPath)); }
                         settingsFile.Save(configFile);
                         TemplateUserPath = newPath;
-                        Folders.SetTemplatesUserPath(TemplateUserPath);
+                        Folders.TemplatesUserPath = TemplateUserPath;
                     }
                     catch (Exception ex)
                     {
