@@ -68,6 +68,26 @@ namespace Ellenia.Core.Gui.Tests
                 body.Descendants<TableRow>().Select(r => string.Join("|", r.Elements<TableCell>().Select(c => c.InnerText))));
         }
 
+        [Fact]
+        public void ShippedCustomerTemplates_ListRowPerCustomer_ItemFilled()
+        {
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Szablony");
+            var tableCodes = new DataSet();
+            tableCodes.Tables.Add(new CustomerCodes().GetTableCodes(new[] { Customer("Kowalski Jan", "80010112345"), Customer("Nowak Anna", "85020254321") }, false));
+            var plainCodes = new Dictionary<string, object>(new GlobalCodes().GetItemCodes(new Company { Name = "Lombard Złoty Róg" })) { { "lista_opis", "Nazwisko: Kowal*" } };
+
+            var list = ReadBody(ReportGenerator.GetWordReport(Path.Combine(folder, ReportViewer.CUSTOMERS + ".docx"), tableCodes, plainCodes, false));
+            Assert.Equal(3, list.Descendants<TableRow>().Count());
+            Assert.Contains(list.Descendants<TableRow>(), r => r.InnerText.Contains("Nowak Anna") && r.InnerText.Contains("85020254321"));
+            Assert.Contains("Nazwisko: Kowal*", list.InnerText);
+            Assert.DoesNotContain("{", list.InnerText);
+
+            var item = ReadBody(ReportGenerator.GetWordReport(Path.Combine(folder, ReportViewer.CUSTOMERS_ITEM + ".docx"), new DataSet(),
+                new Dictionary<string, object>(new CustomerCodes().GetItemCodes(Customer("Kowalski Jan", "80010112345"))), false));
+            Assert.Contains("Kowalski Jan", item.InnerText);
+            Assert.DoesNotContain("{", item.InnerText);
+        }
+
         [Theory]
         [InlineData(true, "Pierwszy|<podział strony>|Drugi|dokument")]
         [InlineData(false, "Pierwszy|Drugi|dokument")]

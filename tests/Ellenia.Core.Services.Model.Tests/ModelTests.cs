@@ -124,23 +124,27 @@ namespace Ellenia.Core.Services.Model.Tests
     public class ConfigurationMergerTests
     {
         [Fact]
-        public void FillsTemplateParametersAndWritesOutput()
+        public void FillsProgramTemplateFromSettingsAndWritesOutput()
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             try
             {
-                File.WriteAllText(Path.Combine(dir, "Settings.config"), "<settings><db_server>127.0.0.1</db_server><backups_path>/tmp/kopie</backups_path></settings>");
-                File.WriteAllText(Path.Combine(dir, "Template.config"), "<configuration><a value=\"{db_server}\"/><b value=\"{backups_path}\"/><c value=\"{missing}\"/></configuration>");
+                File.WriteAllText(Path.Combine(dir, "Settings.config"), "<settings><db_server>127.0.0.1</db_server><templates_path>/tmp/szablony/</templates_path>" +
+                    "<updates_address>http://127.0.0.1/aktualizacje/</updates_address></settings>");
                 var merger = new ConfigurationMerger
                 {
                     ParameterFilePath = Path.Combine(dir, "Settings.config"),
-                    TemplateFilePath = Path.Combine(dir, "Template.config"),
+                    TemplateFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Template.config"),
                     OutputFilePath = Path.Combine(dir, "out.config")
                 };
                 merger.MergeConfiguration();
                 merger.UpdateOutputConfiguration();
-                Assert.Equal("<configuration><a value=\"127.0.0.1\"/><b value=\"/tmp/kopie\"/><c value=\"\"/></configuration>",
-                    File.ReadAllText(merger.OutputFilePath));
+                var output = System.Xml.Linq.XElement.Load(merger.OutputFilePath);
+                var appSettings = output.Element("appSettings").Elements("add").ToDictionary(x => (string)x.Attribute("key"), x => (string)x.Attribute("value"));
+                Assert.Equal("/tmp/szablony/", appSettings["Folders.TemplatesUserPath"]);
+                Assert.Equal("http://127.0.0.1/aktualizacje/", appSettings["Updates.Address"]);
+                Assert.Equal("", appSettings["Folders.BackupsPath"]);
+                Assert.Contains("Server=127.0.0.1;", output.ToString());
 
                 merger.ParameterFilePath = Path.Combine(dir, "none.config");
                 Assert.Contains("none.config", Assert.Throws<Exception>(() => merger.MergeConfiguration()).Message);

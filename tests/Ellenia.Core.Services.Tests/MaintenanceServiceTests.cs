@@ -40,6 +40,10 @@ namespace Ellenia.Core.Services.Tests
 
             _service.ChangeLogRead(3, "1.2.3");
             Assert.Equal("1.2.3", _service.GetSetting(209, 3).Value);
+
+            // użytkownik z domyślnym wyborem punktu 0 ("wszystkie punkty")
+            new CoreConfigurationService().UpdateUser(new User { Symbol = "WP", Name = "Wszystkie punkty", Password = "x", IdCompany = 0, Permissions = "100" }, true, 0, "ADM");
+            Assert.True(_service.Authenticate("WP", "x", 0).IsAuthenticated);
         }
 
         [Fact]

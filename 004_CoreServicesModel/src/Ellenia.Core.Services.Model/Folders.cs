@@ -28,7 +28,9 @@ namespace Ellenia.Core.Services.Model
             if (!Directory.Exists(TemplatesPath))
                 Directory.CreateDirectory(TemplatesPath);
 
-            TemplatesUserPath = TemplatesPath + "Użytkownika\\";
+            TemplatesUserPath = ConfigurationManager.AppSettings["Folders.TemplatesUserPath"];
+            if (string.IsNullOrEmpty(TemplatesUserPath))
+                TemplatesUserPath = TemplatesPath + "Użytkownika\\";
             if (!Directory.Exists(TemplatesUserPath))
                 Directory.CreateDirectory(TemplatesUserPath);
 

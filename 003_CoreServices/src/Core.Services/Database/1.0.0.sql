@@ -45,7 +45,7 @@ CREATE TABLE Company (
 
 CREATE TABLE Users (
     Id serial PRIMARY KEY,
-    IdCompany int REFERENCES Company,
+    IdCompany int,
     Name varchar(100),
     Symbol varchar(20) NOT NULL UNIQUE,
     Internal boolean NOT NULL DEFAULT false,
