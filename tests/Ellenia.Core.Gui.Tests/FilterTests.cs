@@ -56,7 +56,7 @@ namespace Ellenia.Core.Gui.Tests
         [Theory]
         [InlineData(1, true)]
         [InlineData(2, false)]
-        public void Customers_filter_authorizes_personal_data_by_enough_criteria(int method, bool authorized)
+        public void Customers_filter_authorizes_personal_data_by_enough_criteria_details_mask_the_rest(int method, bool authorized)
         {
             _fx.Login("101");
             int id = ServiceLocator.GetService<ICoreCustomerService>().UpdateCustomer(
@@ -67,6 +67,9 @@ namespace Ellenia.Core.Gui.Tests
             new CustomersFilterModel { Name = "Zielińska Ewa " + method }.BuildCriterions();
 
             Assert.Equal(authorized, PersonalDataAccess.IsAuthorized(id));
+            var details = new CustomerDetailsViewModel();
+            details.SetCustomer(id);
+            Assert.Equal(authorized ? "Zielińska Ewa " + method : "---", details.Customer.Name);
         }
 
         [Theory]

@@ -22,7 +22,7 @@ namespace Ellenia.Core.Gui.Tests
 
         [Theory]
         [InlineData("1234563218", true)]
-        [InlineData("123-456-32-18", true)]
+        [InlineData("123-456-32-18", false)]
         [InlineData("1234563219", false)]
         [InlineData("123456321", false)]
         [InlineData("12345632a8", false)]
@@ -44,7 +44,7 @@ namespace Ellenia.Core.Gui.Tests
 
         [Theory]
         [InlineData("PL61109010140000071219812874", true)]
-        [InlineData("61 1090 1014 0000 0712 1981 2874", true)]
+        [InlineData("61 1090 1014 0000 0712 1981 2874", false)]
         [InlineData("DE89370400440532013000", true)]
         [InlineData("61109010140000071219812875", false)]
         [InlineData("PL6110901014000007121981287", false)]

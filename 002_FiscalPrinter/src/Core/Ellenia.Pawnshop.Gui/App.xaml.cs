@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Markup;
 using Ellenia.Core.Gui.Barcode;
 using Ellenia.Core.Gui.Helpers;
 using Ellenia.Core.Gui.Model;
@@ -28,6 +30,9 @@ namespace Ellenia.Pawnshop.Gui
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // wiązania WPF przeliczają liczby i daty w kulturze programu, nie en-US
+            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
+                new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
             DispatcherUnhandledException += (s, a) =>
             {
                 _logger.Error("Nieobsłużony błąd programu", a.Exception);

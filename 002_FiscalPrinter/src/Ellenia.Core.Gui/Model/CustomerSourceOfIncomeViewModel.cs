@@ -3,6 +3,7 @@ using Ellenia.Core.Gui.Model.Base;
 using Ellenia.Core.Gui.Properties;
 using Ellenia.Core.Services.Model;
 using Ellenia.Core.Services.Model.Customers;
+using Ellenia.Core.Services.Model.Security;
 
 namespace Ellenia.Core.Gui.Model
 {
@@ -18,7 +19,7 @@ namespace Ellenia.Core.Gui.Model
 
         public void SetCustomer(int idCustomer)
         {
-            Customer = _customerService.GetCustomer(idCustomer);
+            Customer = _customerService.GetCustomer(idCustomer).AuthorizedAccess();
         }
 
         private Customer _customer;

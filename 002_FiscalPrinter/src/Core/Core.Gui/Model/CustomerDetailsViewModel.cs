@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using Ellenia.Core.Gui.Model.Base;
 using Ellenia.Core.Services.Model;
 using Ellenia.Core.Services.Model.Customers;
+using Ellenia.Core.Services.Model.Security;
 
 namespace Ellenia.Core.Gui.Model
 {
@@ -20,7 +21,7 @@ namespace Ellenia.Core.Gui.Model
 
         public void SetCustomer(int idCustomer)
         {
-            Customer = _customerService.GetCustomer(idCustomer);
+            Customer = _customerService.GetCustomer(idCustomer).AuthorizedAccess();
         }
 
         public Customer Customer

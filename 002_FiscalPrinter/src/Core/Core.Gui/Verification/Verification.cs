@@ -55,7 +55,7 @@ namespace Ellenia.Core.Gui.Verification
             if (value == null)
                 return false;
 
-            string iban = value.Replace(" ", "").Replace("-", "").ToUpperInvariant();
+            string iban = value.ToUpperInvariant();
             if (iban.Length == 26 && iban.All(c => c >= '0' && c <= '9'))
                 iban = "PL" + iban;
 
@@ -76,15 +76,11 @@ namespace Ellenia.Core.Gui.Verification
     internal static class Digits
     {
         /// <summary>
-        /// Usuwa myślniki i spacje; zwraca null, gdy zostają znaki inne niż cyfry.
+        /// Zwraca wartość, gdy ma same cyfry (bez myślników i spacji, jak ją zapisuje okno danych firmy); w przeciwnym razie null.
         /// </summary>
         public static string Clean(string value)
         {
-            if (value == null)
-                return null;
-
-            string digits = value.Replace("-", "").Replace(" ", "");
-            return digits.All(c => c >= '0' && c <= '9') ? digits : null;
+            return value != null && value.All(c => c >= '0' && c <= '9') ? value : null;
         }
     }
 }

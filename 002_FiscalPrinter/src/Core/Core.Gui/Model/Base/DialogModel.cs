@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Ellenia.Core.Gui.Model.Base
 {
@@ -75,13 +77,13 @@ namespace Ellenia.Core.Gui.Model.Base
         /// </summary>
         public bool Show()
         {
+            OnInitialize();
             View.DataContext = this;
 
             Window main = Application.Current?.MainWindow;
             if (main != null && main != View && main.IsVisible)
                 View.Owner = main;
 
-            OnInitialize();
             bool result = View.ShowDialog() == true;
             OnClosed();
             return result;
@@ -89,6 +91,8 @@ namespace Ellenia.Core.Gui.Model.Base
 
         private void OnSave()
         {
+            // Enter naciska przycisk Zapisz bez zmiany fokusu: wartość edytowanego pola trafia do modelu przed zapisem
+            (Keyboard.FocusedElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
             if (OnValidate(0) && OnSaving())
                 View.DialogResult = true;
         }
