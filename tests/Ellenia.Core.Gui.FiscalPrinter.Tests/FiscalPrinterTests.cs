@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using Ellenia.Core.Gui.FiscalPrinter;
 using Xunit;
@@ -190,6 +192,16 @@ namespace Ellenia.Core.Gui.FiscalPrinter.Tests
         {
             Assert.Equal(posnetType, vmType);
             Assert.Equal(thermalNo, (int)vmType);
+        }
+
+        [Fact]
+        public void ThermalCashierCodeCarriesPointNumber()
+        {
+            // port szeregowy nie działa pod Mono: kod kasjera z polecenia zakończenia paragonu ($e) bez urządzenia
+            var printer = (ThermalPrinter)FormatterServices.GetUninitializedObject(typeof(ThermalPrinter));
+            var loginCode = typeof(ThermalPrinter).GetMethod("LoginCode", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Assert.Equal("3JK", loginCode.Invoke(printer, new object[] { 3, "JKowalski" }));
         }
 
         [Theory]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autofac;
+using Ellenia.Core.Gui.Model.Config;
 using Ellenia.Core.Services;
 using Ellenia.Core.Services.Model;
 using Ellenia.Core.Services.Model.Security;
@@ -78,6 +79,20 @@ namespace Ellenia.Pawnshop.Gui.Tests
             Assert.Equal(CorePermissions.JoinPermissions(PawnshopMaintenanceService.Permissions), admin.Permissions);
             Assert.Subset(new HashSet<string>(admin.Permissions.Split(';')),
                 new HashSet<string> { "100", "101", "110", "120", "125", "130", "140", "144", "500", "515", "520", "539", "540" });
+        }
+
+        [Fact]
+        public void OwnAccountChanged_LogsOut()
+        {
+            bool loggedOut = false;
+            ServiceLocator.Start(Bootstrapper.BuildContainer());
+            PrincipalHelper.SetPrincipal(new CompanyPrincipal(new CompanyIdentity(null, _service.GetCompany(0)), new[] { CorePermissions.CONFIG }));
+            var company = new PawnshopModulesProvider(() => loggedOut = true).GetStandardModules()
+                .SelectMany(x => x.Options).Select(x => x.Model).OfType<CompanyViewModel>().Single();
+
+            company.CurrUserModified();
+
+            Assert.True(loggedOut);
         }
 
         [Fact]

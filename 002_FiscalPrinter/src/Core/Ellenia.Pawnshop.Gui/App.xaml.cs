@@ -25,6 +25,7 @@ namespace Ellenia.Pawnshop.Gui
         private readonly ILog _logger = LogManager.GetLogger(typeof(App));
         private ICoreMaintenanceService _maintenanceService;
         private Window _mainView;
+        private IBarcodeReader _barcodeReader;
         private bool _started;
 
         protected override void OnStartup(StartupEventArgs e)
@@ -119,11 +120,26 @@ namespace Ellenia.Pawnshop.Gui
             model.Modules.SetStandardMode();
             model.Modules.IsVisible = true;
             IdleMonitor.Instance.Start(ServiceLocator.GetService<CoreSettings>().AutoLoggoutTime);
+
+            _barcodeReader = BarcodeReader.Get(ServiceLocator.GetService<CoreSettings>().BarCodeCOMName);
+            if (_barcodeReader != null)
+                _barcodeReader.DataReceived += OnBarcodeReceived;
+        }
+
+        /// <summary>
+        /// Zeskanowany kod (PESEL) pokazuje moduł klientów przefiltrowany tym numerem.
+        /// </summary>
+        private void OnBarcodeReceived(object sender, DataReceivedArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+                ((MainViewModel)_mainView.DataContext).Modules.ShowModule<CustomersViewModel>(x => x.FilterByPesel(e.Data))));
         }
 
         private void Logout()
         {
             IdleMonitor.Instance.Stop();
+            if (_barcodeReader != null)
+                _barcodeReader.DataReceived -= OnBarcodeReceived;
             BarcodeReader.Release();
             ShowLogin();
             _mainView.Close();

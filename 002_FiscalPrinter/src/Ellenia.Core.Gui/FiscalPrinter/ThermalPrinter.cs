@@ -434,7 +434,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
             try
             {
                 if (user != null)
-                    return string.Format("{0:1}{1}", pos, user.Substring(0, 2));
+                    return string.Format("{0}{1}", pos, user.Substring(0, 2));
                 return "???";
             }
             catch (Exception ex)

@@ -86,6 +86,8 @@ namespace Ellenia.Core.Gui.Model
 
                 if (dialog.ShowDialog() == true)
                 {
+                    SelectedItem.Value = dialog.FileName;
+                    _settingsService.UpdateSetting(SelectedItem, PrincipalHelper.Identity.Company.Id, PrincipalHelper.Identity.Name);
                     return true;
                 }
             }

@@ -15,7 +15,7 @@ namespace Ellenia.Pawnshop.Gui.Model
     {
         public MainViewModel(Action logout)
         {
-            Modules = new ModulesViewModel(new PawnshopModulesProvider());
+            Modules = new ModulesViewModel(new PawnshopModulesProvider(logout));
             ChangePwdCommand = new DelegateCommand(() => new ChangePwdViewModel().Show(PrincipalHelper.Identity.Name));
             ChangePointCommand = new DelegateCommand(OnChangePoint, () => PrincipalHelper.Principal.IsInRole(CorePermissions.USER_CHANGE_POINTS));
             FiscalPrinterCommand = new DelegateCommand(() => new FiscalPrinterViewModel(PrincipalHelper.Identity.Company.Id).Show());

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Ellenia.Core.Gui.Helpers;
 using Ellenia.Core.Gui.Model;
@@ -12,6 +13,14 @@ namespace Ellenia.Pawnshop.Gui.Services
     /// </summary>
     public class PawnshopModulesProvider : IModulesProvider
     {
+        private readonly Action _logout;
+
+        /// <param name="logout">Wylogowanie programu: po zmianie konta zalogowanego użytkownika wymagane jest ponowne logowanie.</param>
+        public PawnshopModulesProvider(Action logout)
+        {
+            _logout = logout;
+        }
+
         public IList<Module> GetEmergencyModules()
         {
             return new List<Module>();
@@ -23,9 +32,11 @@ namespace Ellenia.Pawnshop.Gui.Services
             {
                 new Option("Klienci", "Kartoteka klientów", CorePermissions.CUSTOMERS, new CustomersViewModel(false, ServiceLocator.GetService<CoreSettings>))
             });
+            var company = new CompanyViewModel(PawnshopMaintenanceService.Permissions);
+            company.CurrentUserModified += (s, a) => _logout();
             yield return new Module("Firma", "Użytkownicy i punkty obsługi klienta", null, new List<Option>
             {
-                new Option("Firma", "Użytkownicy i punkty obsługi klienta", CorePermissions.CONFIG, new CompanyViewModel(PawnshopMaintenanceService.Permissions))
+                new Option("Firma", "Użytkownicy i punkty obsługi klienta", CorePermissions.CONFIG, company)
             });
             yield return new Module("Ustawienia", "Ustawienia programu", null, new List<Option>
             {

@@ -148,7 +148,7 @@ namespace Ellenia.Core.Gui.Helpers
 
         public void Save(byte[] buffer)
         {
-            using (var fs = new FileStream(Folders.UserDataPath + _dataFile, FileMode.Truncate, FileAccess.Write, FileShare.None))
+            using (var fs = new FileStream(Folders.UserDataPath + _dataFile, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 fs.Write(buffer, 0, buffer.Length);
             }
