@@ -47,8 +47,11 @@ namespace Ellenia.Pawnshop.Gui
                 new ConfigurationFileChanger(Path.Combine(folder, "Settings.config"), Path.Combine(folder, "Template.config"));
                 XmlConfigurator.Configure();
                 foreach (var template in Directory.GetFiles(Path.Combine(folder, "Szablony"), "*.docx"))
-                    if (!File.Exists(Path.Combine(Folders.TemplatesPath, Path.GetFileName(template))))
-                        File.Copy(template, Path.Combine(Folders.TemplatesPath, Path.GetFileName(template)));
+                {
+                    var path = Path.Combine(Folders.TemplatesPath, Path.GetFileName(template));
+                    if (!File.Exists(path))
+                        File.Copy(template, path);
+                }
                 ServiceLocator.Start(Bootstrapper.BuildContainer());
                 _maintenanceService = ServiceLocator.GetService<ICoreMaintenanceService>();
                 IdleMonitor.Instance.Idle += (s, a) => Logout();
