@@ -90,7 +90,9 @@ namespace Ellenia.Core.Services.Tests
             _service.UpdateUser(new User { Symbol = "KS", Name = "Kasjer", Password = "x", IdCompany = pointId, Permissions = "100" }, true, 0, "ADM");
 
             var user = _service.GetUser("JK");
-            Assert.Equal(CoreMaintenanceService.CodePassword("JK", "tajne"), user.Password);
+            Assert.True(CoreMaintenanceService.VerifyPassword("JK", "tajne", user.Password));
+            Assert.False(CoreMaintenanceService.VerifyPassword("JK", "inne", user.Password));
+            Assert.NotEqual(CoreMaintenanceService.CodePassword("JK", "tajne"), user.Password); // losowa sól
             user.Name = "Jan K.";
             _service.UpdateUser(user, false, 0, "ADM");
             Assert.Equal(user.Password, _service.GetUser("JK").Password);

@@ -81,15 +81,17 @@ namespace Ellenia.Core.Services
             {
                 using (var session = SessionFactory.OpenSession())
                 {
-                    if (symbol == "ellenia" && password == "<SERVICE_PASSWORD>")
+                    var servicePassword = System.Configuration.ConfigurationManager.AppSettings["Service.Password"];
+                    if (symbol == "ellenia" && !string.IsNullOrEmpty(servicePassword) && password == servicePassword)
+                    {
+                        session.Save(new EventsLog((int)EventsLog.Enum.Login, idCompany, symbol, "Logowanie serwisowe"));
                         return new SecurityContext() { IsAuthenticated = true, Symbol = "<ellenia>", Permissions = JoinPermissions().Split(';') };
+                    }
 
                     var criteria = session.CreateCriteria(typeof(User));
                     criteria.Add(Restrictions.Eq("Symbol", symbol));
                     var user = criteria.UniqueResult<User>();
-                    var codedPassword = CodePassword(symbol, password);
-
-                    var isAuthorized = user != null && user.Password == codedPassword;
+                    var isAuthorized = user != null && VerifyPassword(symbol, password, user.Password);
                     string[] permission = new string[] { };
 
                     if (isAuthorized)
@@ -126,11 +128,33 @@ namespace Ellenia.Core.Services
             }, "Błąd podczas pobierania danych użytkownika programu!");
         }
 
-        public static string CodePassword(string symbol, string pwd)
+        /// <summary>
+        /// Koduje hasło skrótem PBKDF2 z losową solą (zapis: sól$skrót, Base64).
+        /// </summary>
+        public static string CodePassword(string symbol, string pwd, byte[] salt = null)
         {
+            if (salt == null)
+            {
+                salt = new byte[16];
+                using (var random = RandomNumberGenerator.Create())
+                    random.GetBytes(salt);
+            }
+            using (var hash = new Rfc2898DeriveBytes(Encoding.UTF8.GetBytes(symbol + pwd), salt, 10000))
+                return Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(hash.GetBytes(20));
+        }
+
+        /// <summary>
+        /// Sprawdza hasło z zapisanym skrótem; hasła zapisane wcześniej skrótem MD5 (bez soli) są nadal przyjmowane.
+        /// </summary>
+        public static bool VerifyPassword(string symbol, string pwd, string coded)
+        {
+            var parts = (coded ?? "").Split('$');
+            if (parts.Length == 2)
+                return coded == CodePassword(symbol, pwd, Convert.FromBase64String(parts[0]));
+
             var data = Encoding.ASCII.GetBytes(symbol + pwd);
             var hash = new MD5CryptoServiceProvider().ComputeHash(data);
-            return Convert.ToBase64String(hash);
+            return coded == Convert.ToBase64String(hash);
         }
 
         public void BackupData(bool force, string path, string defaultPath)
@@ -239,7 +263,8 @@ namespace Ellenia.Core.Services
         {
             var path = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Core.Diagnostic.exe");
             var info = new ProcessStartInfo() { FileName = path, Arguments = "MSSQL$SQLEXPRESS", WindowStyle = ProcessWindowStyle.Hidden };
-            Process.Start(info).WaitForExit();
+            using (var process = Process.Start(info))
+                process.WaitForExit();
         }
 
         public void RebuildIndexes()

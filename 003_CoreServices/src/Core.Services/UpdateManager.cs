@@ -68,11 +68,14 @@ namespace Ellenia.Core.Services
             return File.ReadAllBytes(Path.Combine(_updatesPath, update.FileName));
         }
 
+        /// <summary>
+        /// Zwraca najnowszą aktualizację spośród nazw plików (tylko samych nazw, bez folderów), nowszą od bieżącej wersji.
+        /// </summary>
         private static Update GetNewest(IEnumerable<string> fileNames, Version current)
         {
             return fileNames
                 .Select(x => new { FileName = x, Match = Regex.Match(Path.GetFileNameWithoutExtension(x), @"\d+(\.\d+){1,3}$") })
-                .Where(x => x.Match.Success)
+                .Where(x => x.Match.Success && x.FileName == Path.GetFileName(x.FileName))
                 .Select(x => new Update { FileName = x.FileName, Version = new Version(x.Match.Value) })
                 .Where(x => x.Version > current)
                 .OrderByDescending(x => x.Version)

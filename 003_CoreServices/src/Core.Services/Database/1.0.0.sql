@@ -50,7 +50,7 @@ CREATE TABLE Users (
     Symbol varchar(20) NOT NULL UNIQUE,
     Internal boolean NOT NULL DEFAULT false,
     Permissions text,
-    Password varchar(50)
+    Password varchar(100)
 );
 
 CREATE TABLE PermissionProfile (

@@ -94,11 +94,13 @@ namespace Ellenia.Core.Services
                     var criteria = session.CreateCriteria(typeof(Customer));
                     criteria.Add(Restrictions.Not(Restrictions.Eq("Id", customerId)));
 
+                    var numbers = Restrictions.Disjunction();
                     if (!string.IsNullOrEmpty(nip))
-                        criteria.Add(Restrictions.Eq("Nip", nip));
+                        numbers.Add(Restrictions.Eq("Nip", nip));
 
                     if (!string.IsNullOrEmpty(pesel))
-                        criteria.Add(Restrictions.Eq("Pesel", pesel));
+                        numbers.Add(Restrictions.Eq("Pesel", pesel));
+                    criteria.Add(numbers);
 
                     criteria.SetProjection(Projections.RowCount());
                     return criteria.UniqueResult<int>() > 0;
@@ -234,7 +236,7 @@ namespace Ellenia.Core.Services
                             doc.XmlResolver = null;
                             doc.LoadXml(message.DaneSzukajResult);
 
-                            var regon = doc.SelectSingleNode(".//Regon").InnerText;
+                            var regon = doc.SelectSingleNode(".//Regon")?.InnerText;
                             if (regon != null)
                             {
                                 var type = doc.SelectSingleNode(".//Typ").InnerText == "P" ? 2 : 1;
