@@ -110,6 +110,9 @@ namespace Ellenia.Core.Gui.FiscalPrinter.Tests
 
             Assert.Equal(new decimal?[] { 23, 8, 5, 0, 0, null, -1 }, rates.ToList());
             Assert.Contains("vatset\tva23\tvb8\tvc5\tvd0\tve0\tvf101\tvg100\tda", Cp1250.GetString(new Vatset(rates).GetRequest()));
+
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            Assert.Equal(rates.ToList(), Rates().ToList());
         }
 
         [Fact]
@@ -202,6 +205,16 @@ namespace Ellenia.Core.Gui.FiscalPrinter.Tests
             var loginCode = typeof(ThermalPrinter).GetMethod("LoginCode", BindingFlags.NonPublic | BindingFlags.Instance);
 
             Assert.Equal("3JK", loginCode.Invoke(printer, new object[] { 3, "JKowalski" }));
+        }
+
+        [Fact]
+        public void ThermalVatRateIsReadWithDotOutsidePolishCulture()
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            var printer = (ThermalPrinter)FormatterServices.GetUninitializedObject(typeof(ThermalPrinter));
+            var parseDecimal = typeof(ThermalPrinter).GetMethod("ParseDecimal", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Assert.Equal(23.5m, parseDecimal.Invoke(printer, new object[] { "23.50" }));
         }
 
         [Theory]

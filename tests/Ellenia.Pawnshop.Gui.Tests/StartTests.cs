@@ -104,6 +104,7 @@ namespace Ellenia.Pawnshop.Gui.Tests
             SetSetting(CoreSettings.CoreIdentifiers.AutoLoggoutTime, "15");
             SetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterProtocol, "1");
 
+            PrincipalHelper.SetPrincipal(null);
             using (var container = Bootstrapper.BuildContainer())
             {
                 foreach (var type in new[] { typeof(ICoreConfigurationService), typeof(ICompanyService), typeof(IUserService), typeof(ISchemeService),
@@ -120,6 +121,14 @@ namespace Ellenia.Pawnshop.Gui.Tests
                 Assert.Equal(FiscalPrinterProtocol.POSNET_Posnet, settings.FiscalPrinterProtocol);
                 Assert.True(settings.RememberLastLoggedUser);
                 Assert.Equal("ul.", settings.AddressPrefix);
+
+                // logowanie do punktu z własnym ustawieniem: ustawienia tego punktu
+                var point = _service.GetCompany(0);
+                var logout = _service.GetSetting(CoreSettings.CoreIdentifiers.AutoLoggoutTime, point.Id);
+                logout.Value = "30";
+                _service.UpdateSetting(logout, point.Id, null);
+                PrincipalHelper.SetPrincipal(new CompanyPrincipal(new CompanyIdentity(null, point), new string[0]));
+                Assert.Equal(30, container.Resolve<CoreSettings>().AutoLoggoutTime);
             }
         }
     }

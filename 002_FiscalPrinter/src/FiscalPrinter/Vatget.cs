@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Ellenia.Core.Gui.FiscalPrinter
 {
@@ -24,7 +25,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                     case "101,00":
                         return null;
                     default:
-                        return decimal.Parse(x);
+                        return decimal.Parse(x.Replace(',', '.'), CultureInfo.InvariantCulture);
                 }
             };
 

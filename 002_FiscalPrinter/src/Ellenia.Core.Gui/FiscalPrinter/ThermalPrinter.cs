@@ -254,7 +254,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                         Vat_D = count > 3 ? vatrates(cmd, 12) : null,
                         Vat_E = count > 4 ? vatrates(cmd, 13) : null,
                         Vat_F = count > 5 ? vatrates(cmd, 14) : null,
-                        Vat_G = _savePtuMethod != 0 ? (count > 5 ? vatrates(cmd, 15) : null) : (decimal?)-1
+                        Vat_G = _savePtuMethod != 0 ? (count > 6 ? vatrates(cmd, 15) : null) : (decimal?)-1
                     }
                 };
             }
@@ -280,7 +280,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
         {
             decimal dec;
 
-            if (decimal.TryParse(data.Replace('.', ','), out dec))
+            if (decimal.TryParse(data.Replace(',', '.'), NumberStyles.Number, NumberFormatInfo.InvariantInfo, out dec))
                 return dec;
 
             if (decimal.TryParse(data, out dec))
@@ -303,7 +303,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
         {
             try
             {
-                var vats = rates.ToList(_savePtuMethod == 0 ? 6 : 7).Select(x => x.HasValue ? x.Value < 0 ? "100" : x.Value.ToString("N2") : "101");
+                var vats = rates.ToList(_savePtuMethod == 0 ? 6 : 7).Select(x => x.HasValue ? x.Value < 0 ? "100" : x.Value.ToString("N2", NumberFormatInfo.InvariantInfo) : "101");
                 SendCommand(string.Format("{0}$p{1}/", vats.Count(), string.Join("/", vats)));
             }
             catch (Exception ex)
@@ -425,6 +425,15 @@ namespace Ellenia.Core.Gui.FiscalPrinter
             catch (Exception ex)
             {
                 _logger.Error("Receipt method error", ex);
+                try
+                {
+                    if (ControlCode().TransactionMode)
+                        SendCommand(string.Format("0$e")); //error
+                }
+                catch (Exception cancelEx)
+                {
+                    _logger.Error("Receipt cancel error", cancelEx);
+                }
                 throw new Exception("Wystąpił błąd podczas operacji drukowania paragonu", ex);
             }
         }

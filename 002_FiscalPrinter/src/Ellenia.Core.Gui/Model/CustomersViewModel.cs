@@ -205,7 +205,7 @@ namespace Ellenia.Core.Gui.Model
         /// </summary>
         public virtual void OnPrint()
         {
-            if (!PersonalDataAccess.IsAuthorized(SelectedItem.Id))
+            if (!PersonalDataAccess.IsAuthorized(SelectedItem?.Id ?? 0))
             {
                 MessageBox.ShowMessage(Resources.CUSTOMERS_NO_ACCESS_TO_PERSONAL_DATA, true);
                 return;
@@ -239,7 +239,7 @@ namespace Ellenia.Core.Gui.Model
         /// </summary>
         public void OnExport()
         {
-            if (!PersonalDataAccess.IsAuthorized(SelectedItem.Id))
+            if (!PersonalDataAccess.IsAuthorized(SelectedItem?.Id ?? 0))
             {
                 MessageBox.ShowMessage(Resources.CUSTOMERS_NO_ACCESS_TO_PERSONAL_DATA, true);
                 return;
@@ -250,7 +250,7 @@ namespace Ellenia.Core.Gui.Model
 
         private void OnExportXml()
         {
-            if (!PersonalDataAccess.IsAuthorized(SelectedItem.Id))
+            if (!PersonalDataAccess.IsAuthorized(SelectedItem?.Id ?? 0))
             {
                 MessageBox.ShowMessage(Resources.CUSTOMERS_NO_ACCESS_TO_PERSONAL_DATA, true);
                 return;

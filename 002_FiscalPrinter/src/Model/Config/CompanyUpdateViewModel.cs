@@ -79,6 +79,7 @@ namespace Ellenia.Core.Gui.Model.Config
             this.Validate(() => Name, x => String.IsNullOrWhiteSpace(x), "Nazwa firmy nie może być pusta");
             this.Validate(() => City, x => String.IsNullOrWhiteSpace(x), "Miejscowość nie może być pusta");
             this.Validate(() => PostCode, x => !IsValidPosCode(x), "Niepoprawny numer kodu pocztowego");
+            this.Validate(() => OwnerPostCode, x => !IsValidPosCode(x), "Niepoprawny numer kodu pocztowego");
             this.Validate(() => Nip, x => !IsValidNip(x), "Nieprawidłowy numer NIP");
             this.Validate(() => Regon, x => !IsValidRegon(x), "Nieprawidłowy numer REGON");
             this.Validate(() => BankAccount, x => !IsValidBankAccount(x), "Nieprawidłowy numer rachunku bankowego");

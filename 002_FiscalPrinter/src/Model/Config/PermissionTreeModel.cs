@@ -45,7 +45,7 @@ namespace Ellenia.Core.Gui.Model.Config
         {
             var ret = new List<string>();
 
-            foreach (var revRootModel in _rootPermissions)
+            foreach (var revRootModel in _rootPermissions ?? new List<PermissionModel>())
             {
                 var revEnabled = FindEnabled(revRootModel);
                 ret.AddRange(revEnabled.Select(x => x.Id));

@@ -64,7 +64,7 @@ namespace Ellenia.Core.Gui.Model
             IconName = iconName;
 
             Options = options != null ? options.Where(x => x.IsPermitted).ToList() : null;
-            _currentOption = options != null ? options.FirstOrDefault() : null;
+            _currentOption = Options != null ? Options.FirstOrDefault() : null;
         }
 
         #endregion

@@ -113,7 +113,7 @@ namespace Ellenia.Pawnshop.Gui.Model {
             startupTask.ContinueWith(t => {
                 if (startupTask.Exception == null) {
                     try {
-                        onSuccessAction(splashScreenView);
+                        onSuccessAction?.Invoke(splashScreenView);
                     } catch (Exception ex) {
                         Core.Gui.Model.Base.MessageBox.ShowError("Wystąpił błąd podczas uruchamiania programu", ex, splashScreenView);
                         splashScreenView.Close();

@@ -13,15 +13,27 @@ namespace Ellenia.Pawnshop.Gui.Services
     public static class Bootstrapper
     {
         /// <summary>
-        /// Rejestruje usługi pod wszystkimi ich interfejsami oraz <see cref="CoreSettings"/> bieżącego punktu.
+        /// Rejestruje usługi pod wszystkimi ich interfejsami oraz <see cref="CoreSettings"/> bieżącego punktu
+        /// (jeden obiekt na punkt; po zmianie punktu budowany od nowa).
         /// </summary>
         public static IContainer BuildContainer()
         {
+            CoreSettings settings = null;
+            int settingsPoint = 0;
             var builder = new ContainerBuilder();
             builder.RegisterType<CoreConfigurationService>().AsImplementedInterfaces();
             builder.RegisterType<PawnshopMaintenanceService>().AsImplementedInterfaces();
             builder.RegisterType<CoreCustomerService>().AsImplementedInterfaces();
-            builder.Register(c => GetCoreSettings(c.Resolve<ISettingsService>(), PrincipalHelper.Identity?.Company?.Id ?? 0)).SingleInstance();
+            builder.Register(c =>
+            {
+                var point = PrincipalHelper.Identity?.Company?.Id ?? 0;
+                if (settings == null || settingsPoint != point)
+                {
+                    settings = GetCoreSettings(c.Resolve<ISettingsService>(), point);
+                    settingsPoint = point;
+                }
+                return settings;
+            }).ExternallyOwned();
             return builder.Build();
         }
 

@@ -491,18 +491,20 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                 catch (Exception ex)
                 {
                     var cancel = ReceiptCancel();
-                    throw new Exception(ReadError("pReceiptItemEx", result), ex);
+                    throw new Exception(result != SUCCESS ? ReadError("pReceiptItemEx", result) : ex.Message, ex);
                 }
 
                 result = OpenDrawer(1);
                 if (result != SUCCESS)
                 {
+                    ReceiptCancel();
                     throw new Exception(ReadError("OpenDrawer", result));
                 }
 
                 result = ReceiptEnd(0);
                 if (result != SUCCESS)
                 {
+                    ReceiptCancel();
                     throw new Exception(ReadError("ReceiptEnd", result));
                 }
 

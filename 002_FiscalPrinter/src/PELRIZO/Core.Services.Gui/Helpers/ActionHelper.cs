@@ -11,9 +11,9 @@ namespace Ellenia.Core.Gui.Helpers
                 try
                 {
                     doAction();
-                    repeat--;
                 }
                 catch { }
+                repeat--;
             }
         }
     }

@@ -116,6 +116,10 @@ namespace Ellenia.Core.Gui.Model.Main
 
         protected override void OnClosed()
         {
+            if (_barcodeReader != null)
+            {
+                _barcodeReader.DataReceived -= _barcodeReader_DataReceived;
+            }
             UpdateSettings();
         }
 
@@ -132,7 +136,7 @@ namespace Ellenia.Core.Gui.Model.Main
         {
             try
             {
-                if (_comPortSetting.ToString() != PortName)
+                if (_comPortSetting.ToString() != PortName && _comPortSetting.Items.Any(x => x.Value == PortName))
                 {
                     KeyValuePair<int, string> portName = _comPortSetting.Items.FirstOrDefault(x => x.Value == PortName);
 

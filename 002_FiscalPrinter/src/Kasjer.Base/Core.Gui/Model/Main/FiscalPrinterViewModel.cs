@@ -469,7 +469,7 @@ namespace Ellenia.Core.Gui.Model.Main
         {
             try
             {
-                if (_comPortSetting.ToString() != PortName)
+                if (_comPortSetting.ToString() != PortName && _comPortSetting.Items.Any(x => x.Value == PortName))
                 {
                     KeyValuePair<int, string> portName = _comPortSetting.Items.FirstOrDefault(x => x.Value == PortName);
 

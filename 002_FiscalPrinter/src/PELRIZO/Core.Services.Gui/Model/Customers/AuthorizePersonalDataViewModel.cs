@@ -53,15 +53,15 @@ namespace Ellenia.Core.Gui.Model.Customers
             string message = String.Format("Wymagane jest podanie conajmniej {0} identyfikatorów klienta", PersonalDataAuthorizationMethod);
             if (Validate(() => Name, x => string.IsNullOrEmpty(x) && (string.IsNullOrEmpty(Item.Name) || notEmptyVerifyCount < min), message))
             {
-                Validate(() => Name, x => !Equals(x, Item.Name), "Niezgodne nazwisko, imię");
+                Validate(() => Name, x => !string.IsNullOrEmpty(x) && !Equals(x, Item.Name), "Niezgodne nazwisko, imię");
             }
 	        if (Validate(() => Pesel, x => string.IsNullOrEmpty(x) && (string.IsNullOrEmpty(Item.Pesel) || notEmptyVerifyCount < min), message))
 	        {
-                Validate(() => Pesel, x => !Equals(x, Item.Pesel), "Niezgodny numer PESEL");
+                Validate(() => Pesel, x => !string.IsNullOrEmpty(x) && !Equals(x, Item.Pesel), "Niezgodny numer PESEL");
             }
 	        if (Validate(() => DocNumber, x => string.IsNullOrEmpty(x) && (string.IsNullOrEmpty(Item.DocNumber) || notEmptyVerifyCount < min), message))
 	        {
-                Validate(() => DocNumber, x => !Equals(x, Item.DocNumber), "Niezgodny numer dokumentu");
+                Validate(() => DocNumber, x => !string.IsNullOrEmpty(x) && !Equals(x, Item.DocNumber), "Niezgodny numer dokumentu");
             }
             return base.OnValidate(page);
         }
