@@ -43,6 +43,8 @@ namespace Ellenia.Core.Services.Model.Tests
             Assert.Equal("2024/03/%/PZ", Number.AllIn(NumberingType.Monthly, date, "PZ").RawNumber);
             Assert.Equal("2024/03/09/%/PZ", Number.AllIn(NumberingType.Daily, date, "PZ").RawNumber);
             Assert.Equal("2024/03/0000007/PZ", new Number("7/03/2024", "PZ").RawNumber);
+            Assert.Equal("2024/03/09/0000007/PZ", new Number("7/09/03/2024", "PZ").RawNumber);
+            Assert.Equal("8/09/03/2024", new Number { RawNumber = "2024/03/09/0000007/PZ" }.Next().ToShortString());
         }
 
         [Fact]
@@ -163,8 +165,10 @@ namespace Ellenia.Core.Services.Model.Tests
         {
             var principal = new CompanyPrincipal(new CompanyIdentity(null, null), new[] { CorePermissions.CUSTOMERS });
             PrincipalHelper.SetPrincipal(principal);
-            var customer = new Customer { Id = 7, Name = "Kowalski Jan", Pesel = "80010112345", Phone = "" };
+            var customer = new Customer { Id = 7, Name = "Kowalski Jan", FamilyName = "Nowak", Pesel = "80010112345", Phone = "",
+                SourceOfIncome = new SourceOfIncome { EmployerName = "Huta" } };
             customer.Address.City = "Kraków";
+            Assert.Equal("Nowak", customer.Copy().FamilyName);
 
             var hidden = customer.AuthorizedAccess();
             Assert.Equal("---", hidden.Name);
@@ -173,6 +177,9 @@ namespace Ellenia.Core.Services.Model.Tests
             Assert.True(hidden.SkipIdsVerification);
             Assert.Equal("Kowalski Jan", customer.Name);
             Assert.Equal("Kraków", customer.Address.City);
+            Assert.Equal("---", hidden.FamilyName);
+            Assert.Equal("Huta", customer.SourceOfIncome.EmployerName);
+            Assert.Single(new[] { new EmployerView(), new EmployerView() }.Distinct());
             Assert.Equal("---", "80010112345".AuthorizedAccess(7));
             Assert.Equal("x", "x".AuthorizedAccess(0));
 

@@ -130,6 +130,7 @@ namespace Ellenia.Core.Services.Model.Customers
 				Id = this.Id,
 				Type = this.Type,
 				Name = this.Name,
+				FamilyName = this.FamilyName,
 				Pesel = this.Pesel,
 				Nip = this.Nip,
 				DocNumber = this.DocNumber,
@@ -143,8 +144,8 @@ namespace Ellenia.Core.Services.Model.Customers
 				Address = this.Address.Duplicate(),
                 MailingAddress = MailingAddress != null ? MailingAddress.Duplicate() : null,
 				Giodo = this.Giodo,
-                SourceOfIncome = this.SourceOfIncome,
-                CustomizedDescription = this.CustomizedDescription,
+                SourceOfIncome = this.SourceOfIncome?.Copy(),
+                CustomizedDescription = this.CustomizedDescription?.Copy(),
 				SkipIdsVerification = this.SkipIdsVerification
 			};
 		}
@@ -154,6 +155,7 @@ namespace Ellenia.Core.Services.Model.Customers
 			Func<string, string> mask = (string x) => string.IsNullOrEmpty(x) ? x : pattern;
 			
 			this.Name = mask(this.Name);
+			this.FamilyName = mask(this.FamilyName);
 			this.Pesel = mask(this.Pesel);
 			this.Nip = mask(this.Nip);
 			this.DocNumber = mask(this.DocNumber);

@@ -21,7 +21,7 @@ namespace Ellenia.Core.Services.Model.Customers
 
         public override int GetHashCode()
         {
-            return this.EmployerName.GetHashCode() ^ this.EmployerAddress.GetHashCode();
+            return (this.EmployerName?.GetHashCode() ?? 0) ^ (this.EmployerAddress?.GetHashCode() ?? 0);
         }
     }
 }

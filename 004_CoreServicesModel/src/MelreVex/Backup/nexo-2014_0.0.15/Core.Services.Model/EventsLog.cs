@@ -73,6 +73,8 @@ namespace Ellenia.Core.Services.Model
                         { LOAN_CHARGE_INSERT, "Umowy - dodawanie opłat innych" },
                         { LOAN_CHARGE_DELETE, "Umowy - usuwanie opłat innych" },
                         { LOAN_ANNOTATIONS_UPDATE, "Umowy - edycja dodatkowych uwag" },
+                        { PURCHASE_INSERT, "Umowy - dodawanie skupów" },
+                        { PURCHASE_DELETE, "Umowy - usuwanie skupów" },
                         { PURCHASE_THINGS_TO_SALE, "Umowy - wystawienie towaru na magazyn" },
                         { CASH_SUPPLEMENT_INSERT, "Kasa - przychody gotówki" },
                         { CASH_SUPPLEMENT_DELETE, "Kasa - usuwanie przychodów gotówki" },

@@ -282,19 +282,21 @@ namespace Ellenia.Core.Services.Model
         /// </summary>
         private void DecodeNumber()
         {
-            var regex = new Regex(@"(^[0-9]{4})/([0-9]{2})/([0-9]{7})/(.*)$");
+            var regex = new Regex(@"(^[0-9]{4})/([0-9]{2})/(?:([0-9]{2})/)?([0-9]{7})/(.*)$");
             if (regex.IsMatch(_rawNumber))
             {
                 var gc = regex.Match(_rawNumber).Groups;
                 _year = int.Parse(gc[1].Value);
                 _month = int.Parse(gc[2].Value);
-                _sequence = int.Parse(gc[3].Value);
-                _prefix = gc[4].Value;
+                _day = gc[3].Success ? int.Parse(gc[3].Value) : 0;
+                _sequence = int.Parse(gc[4].Value);
+                _prefix = gc[5].Value;
             }
             else
             {
                 _year = 0;
                 _month = 0;
+                _day = 0;
                 _sequence = 0;
                 _prefix = null;
             }
@@ -305,7 +307,9 @@ namespace Ellenia.Core.Services.Model
         /// </summary>
         private void CodeNumber()
         {
-            _rawNumber = string.Format("{0:0000}/{1:00}/{2:0000000}/{3}", _year, _month, _sequence, _prefix);
+            _rawNumber = _day != 0
+                ? string.Format("{0:0000}/{1:00}/{2:00}/{3:0000000}/{4}", _year, _month, _day, _sequence, _prefix)
+                : string.Format("{0:0000}/{1:00}/{2:0000000}/{3}", _year, _month, _sequence, _prefix);
         }
 
         #region Static members

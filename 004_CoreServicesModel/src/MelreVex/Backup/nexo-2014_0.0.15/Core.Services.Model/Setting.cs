@@ -175,9 +175,8 @@ namespace Ellenia.Core.Services.Model
         {
             get
             {
-                int maxLength = 50;
-                int.TryParse(Parameters, out maxLength);
-                return maxLength;
+                int maxLength;
+                return int.TryParse(Parameters, out maxLength) ? maxLength : 50;
             }
         }
 
