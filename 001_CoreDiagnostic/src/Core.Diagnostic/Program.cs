@@ -19,7 +19,7 @@ namespace Ellenia.Core.Diagnostic
             {
                 var services = ServiceController.GetServices();
 
-                var service = services.FirstOrDefault(x => x.ServiceName.Equals(instanceName));
+                var service = services.FirstOrDefault(x => x.ServiceName.Equals(instanceName, StringComparison.OrdinalIgnoreCase));
 
                 if (service == null)
                 {
