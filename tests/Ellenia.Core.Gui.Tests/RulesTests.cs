@@ -102,5 +102,13 @@ namespace Ellenia.Core.Gui.Tests
 
             Assert.False(new PermissionTreeModel(roots, ";;", true).FirstLevel[1].Children[0].CheckEnabled);
         }
+
+        [Fact]
+        public void Module_starts_on_first_permitted_option()
+        {
+            var module = new Model.Module("Klienci", null, null, new List<Model.Option> { new Model.Option("Ukryta", null, "999", null), new Model.Option("Lista", null, "101", null) });
+
+            Assert.Equal("Lista", module.CurrentOption.Name);
+        }
     }
 }
