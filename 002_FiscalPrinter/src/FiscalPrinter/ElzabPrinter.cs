@@ -306,13 +306,13 @@ namespace Ellenia.Core.Gui.FiscalPrinter
             try
             {
                 Func<decimal?, int> convert = delegate(decimal? x) { return x == -1 ? 10000 : (x == null ? 25500 : (int)(100 * x)); };
-                int result = 0;
-                var parser = SetVAT(&result, convert(rates.Vat_A), convert(rates.Vat_B), convert(rates.Vat_C), convert(rates.Vat_D),
+                int count = 0;
+                var result = SetVAT(&count, convert(rates.Vat_A), convert(rates.Vat_B), convert(rates.Vat_C), convert(rates.Vat_D),
                     convert(rates.Vat_E), convert(rates.Vat_F), convert(rates.Vat_G));
 
-                if (parser != 0)
+                if (result != 0)
                 {
-                    throw new Exception(ReadError("SetVAT", parser));
+                    throw new Exception(ReadError("SetVAT", result));
                 }
             }
             catch (System.Exception ex)
@@ -327,9 +327,9 @@ namespace Ellenia.Core.Gui.FiscalPrinter
         {
             try
             {
-                int x = 0;
+                int count = 0;
                 int vat_a = 25500, vat_b = 25500, vat_c = 25500, vat_d = 25500, vat_e = 25500, vat_f = 25500, vat_g = 25500;
-                var result = ReadVAT(&x, &vat_a, &vat_b, &vat_c, &vat_d, &vat_e, &vat_f, &vat_g);
+                var result = ReadVAT(&count, &vat_a, &vat_b, &vat_c, &vat_d, &vat_e, &vat_f, &vat_g);
                 if (result != 0)
                 {
                     throw new Exception(ReadError("ReadVAT", result));
@@ -435,15 +435,15 @@ namespace Ellenia.Core.Gui.FiscalPrinter
             {
                 if (!String.IsNullOrEmpty(receipt.ContractNo))
                 {
-                    int ann = 0;
-                    pFillLines(12, receipt.ContractNo, &ann);
+                    int freeLines = 0;
+                    pFillLines(12, receipt.ContractNo, &freeLines);
                 }
 
-                var vat = GetVatRates();
+                var vatRates = GetVatRates();
 
                 foreach (decimal v in receipt.Items.Select(x => x.VAT).Distinct())
                 {
-                    if (String.IsNullOrEmpty(vat.GetPtu(v,null)))
+                    if (String.IsNullOrEmpty(vatRates.GetPtu(v,null)))
                         throw new Exception(String.Format("Brak zdefiniowanej stawki VAT {0}% w urządzeniu fiskalnym", v));
                 }
 
@@ -451,7 +451,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                 {
                     if (receipt.Items.Any(x => x.TechnicalZero))
                     {
-                        var v = vat.GetVatRate(_technicalZero);
+                        var v = vatRates.GetVatRate(_technicalZero);
                         if (!v.HasValue)
                         {
                             throw new Exception(String.Format("Brak zdefiniowanej stawki '{0}' w urządzeniu fiskalnym (zero techniczne)", _technicalZero));
@@ -472,8 +472,8 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                 {
                     foreach (var item in receipt.Items)
                     {
-                        var ptu = (item.TechnicalZero && !String.IsNullOrEmpty(_technicalZero) ? _technicalZero : vat.GetPtu(item.VAT, _technicalZero)) ;
-                        int ptuidx = vat.GetPtuIdx(ptu) + 1;
+                        var ptu = (item.TechnicalZero && !String.IsNullOrEmpty(_technicalZero) ? _technicalZero : vatRates.GetPtu(item.VAT, _technicalZero)) ;
+                        int ptuidx = vatRates.GetPtuIdx(ptu) + 1;
 
                         var name = item.GetName(40);
                         var desc = item.GetDesc(40, 35);
@@ -490,7 +490,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                 }
                 catch (Exception ex)
                 {
-                    var cancel = ReceiptCancel();
+                    ReceiptCancel();
                     throw new Exception(result != SUCCESS ? ReadError("pReceiptItemEx", result) : ex.Message, ex);
                 }
 

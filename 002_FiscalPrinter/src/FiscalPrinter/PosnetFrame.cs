@@ -34,31 +34,31 @@ namespace Ellenia.Core.Gui.FiscalPrinter
 
         public byte[] GetRequest()
         {
-            var response = new List<byte>();
+            var request = new List<byte>();
 
-            response.Add(STX);
-            response.AddRange(this._encoding.GetBytes(this.CommandId));
-            response.Add(TAB);
+            request.Add(STX);
+            request.AddRange(this._encoding.GetBytes(this.CommandId));
+            request.Add(TAB);
 
             foreach (var parameter in this.Parameters.Where(x => x.Valid))
             {
-                response.AddRange(this._encoding.GetBytes(parameter.Id));
-                response.AddRange(this._encoding.GetBytes(parameter.ToString()));
-                response.Add(TAB);
+                request.AddRange(this._encoding.GetBytes(parameter.Id));
+                request.AddRange(this._encoding.GetBytes(parameter.ToString()));
+                request.Add(TAB);
             }
 
             if (!string.IsNullOrEmpty(this.Token))
             {
-                response.AddRange(this._encoding.GetBytes($"@{this.Token}"));
-                response.Add(TAB);
+                request.AddRange(this._encoding.GetBytes($"@{this.Token}"));
+                request.Add(TAB);
             }
 
-            var checksum = Crc16Ccitt.ComputeChecksum(response.Skip(1).ToArray());
-            response.Add(HASH);
-            response.AddRange(this._encoding.GetBytes(checksum.ToString("X4")));
+            var checksum = Crc16Ccitt.ComputeChecksum(request.Skip(1).ToArray());
+            request.Add(HASH);
+            request.AddRange(this._encoding.GetBytes(checksum.ToString("X4")));
 
-            response.Add(ETX);
-            return response.ToArray();
+            request.Add(ETX);
+            return request.ToArray();
         }
 
         public bool SetResponse(IEnumerable<byte> bytes)
@@ -98,12 +98,12 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                     throw new Exception(this.GetErrorDescription(err));
                 }
 
-                var calculatedChcecksum = this._encoding.GetBytes(Crc16Ccitt.ComputeChecksum(bytesToProcess).ToString("X4"));
+                var calculatedChecksum = this._encoding.GetBytes(Crc16Ccitt.ComputeChecksum(bytesToProcess).ToString("X4"));
                 var responseChecksum = bytes.Skip(lastHash + 1).Take(lastEtx - lastHash - 1);
 
-                if (!calculatedChcecksum.SequenceEqual(responseChecksum))
+                if (!calculatedChecksum.SequenceEqual(responseChecksum))
                 {
-                    throw new Exception($"Błąd sumy kontrolnej: {string.Join(" ", calculatedChcecksum.Select(x => $"{x:X2}"))}, {string.Join(" ", responseChecksum.Select(x => $"{x:X2}"))}");
+                    throw new Exception($"Błąd sumy kontrolnej: {string.Join(" ", calculatedChecksum.Select(x => $"{x:X2}"))}, {string.Join(" ", responseChecksum.Select(x => $"{x:X2}"))}");
                 }
 
                 if (commandId != this.CommandId)

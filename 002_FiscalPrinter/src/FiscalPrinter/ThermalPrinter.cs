@@ -221,8 +221,8 @@ namespace Ellenia.Core.Gui.FiscalPrinter
             try
             {
                 message = SendCommand(_savePtuMethod == 1 ? "23#s" : "#s", true, true);
-                var cmd = message.Split(';', '/');
-                var count = Math.Max(0, (cmd.Length - 13) / 2);
+                var fields = message.Split(';', '/');
+                var count = Math.Max(0, (fields.Length - 13) / 2);
 
                 Func<string[], int, decimal?> vatrates = (x, i) =>
                 {
@@ -241,20 +241,20 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                 {
                     Status = new PrinterStatus
                     {
-                        LastCommandSuccess = cmd.Length != 0 && cmd[0] == "0",
-                        FiscalMode = cmd.Length > 1 && cmd[1] == "1",
-                        TransactionMode = cmd.Length > 2 && cmd[2] == "1",
-                        LastTransactionSuccess = cmd.Length > 3 && cmd[3] == "1"
+                        LastCommandSuccess = fields.Length != 0 && fields[0] == "0",
+                        FiscalMode = fields.Length > 1 && fields[1] == "1",
+                        TransactionMode = fields.Length > 2 && fields[2] == "1",
+                        LastTransactionSuccess = fields.Length > 3 && fields[3] == "1"
                     },
                     VatRates = new VatRates
                     {
-                        Vat_A = count > 0 ? vatrates(cmd, 9) : null,
-                        Vat_B = count > 1 ? vatrates(cmd, 10) : null,
-                        Vat_C = count > 2 ? vatrates(cmd, 11) : null,
-                        Vat_D = count > 3 ? vatrates(cmd, 12) : null,
-                        Vat_E = count > 4 ? vatrates(cmd, 13) : null,
-                        Vat_F = count > 5 ? vatrates(cmd, 14) : null,
-                        Vat_G = _savePtuMethod != 0 ? (count > 6 ? vatrates(cmd, 15) : null) : (decimal?)-1
+                        Vat_A = count > 0 ? vatrates(fields, 9) : null,
+                        Vat_B = count > 1 ? vatrates(fields, 10) : null,
+                        Vat_C = count > 2 ? vatrates(fields, 11) : null,
+                        Vat_D = count > 3 ? vatrates(fields, 12) : null,
+                        Vat_E = count > 4 ? vatrates(fields, 13) : null,
+                        Vat_F = count > 5 ? vatrates(fields, 14) : null,
+                        Vat_G = _savePtuMethod != 0 ? (count > 6 ? vatrates(fields, 15) : null) : (decimal?)-1
                     }
                 };
             }
@@ -318,7 +318,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
         {
             try
             {
-                SendCommand(string.Format("0#r"));
+                SendCommand("0#r");
             }
             catch (Exception ex)
             {
@@ -344,7 +344,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
         {
             try
             {
-                SendCommand(string.Format("0#t"));
+                SendCommand("0#t");
             }
             catch (Exception ex)
             {
@@ -395,7 +395,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
 
                     if (!LastCommandSuccess())
                     {
-                        SendCommand(string.Format("0$e")); //error
+                        SendCommand("0$e"); //error
                         throw new Exception("Nieprawidłowy wydruk linii paragonu!");
                     }
                 }
@@ -407,7 +407,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
 
                 if (!LastCommandSuccess())
                 {
-                    SendCommand(string.Format("0$e")); //error
+                    SendCommand("0$e"); //error
                     throw new Exception("Nieprawidłowe zakończenie transakcji");
                 }
 
@@ -428,7 +428,7 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                 try
                 {
                     if (ControlCode().TransactionMode)
-                        SendCommand(string.Format("0$e")); //error
+                        SendCommand("0$e"); //error
                 }
                 catch (Exception cancelEx)
                 {
@@ -671,8 +671,6 @@ namespace Ellenia.Core.Gui.FiscalPrinter
                 int start = 0;
                 int end = 0;
                 char b0 = '\0';
-                start = 0;
-                end = 0;
                 for (int i = 0; i < data.Length; i++)
                 {
                     if (data[i] == 'P' && b0 == 0x1B)
