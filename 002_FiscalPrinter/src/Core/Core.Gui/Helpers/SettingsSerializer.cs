@@ -12,14 +12,14 @@ namespace Ellenia.Core.Gui.Helpers
     {
         public XDocument Serialize(IEnumerable<Setting> items)
         {
-            var ee = items.Select(x =>
+            var elements = items.Select(x =>
             {
                 var res = new XElement("Setting");
                 res.SetAttributeValue("Value", x.Value);
                 res.SetAttributeValue("Id", x.Id);
                 return res;
             });
-            var result = new XElement("Export", new XElement("Settings", ee));
+            var result = new XElement("Export", new XElement("Settings", elements));
             result.SetAttributeValue("Point", PrincipalHelper.Identity.Company.Symbol);
             return new XDocument(result);
         }

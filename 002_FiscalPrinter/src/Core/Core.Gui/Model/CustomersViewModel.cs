@@ -42,7 +42,7 @@ namespace Ellenia.Core.Gui.Model
             IList<ModuleCommand> commands = mcBuilder
                 .AddNewCommand(new DelegateCommand(OnAddNewCustomer), Resources.CMD_CUSTOMERS_ADD, Resources.CMD_CUSTOMERS_ADD_TOOLTIP, "110", "add.png", Key.Insert)
                 .AddNewCommand(new DelegateCommand(OnEditCustomer, IsSelectedItem), Resources.CMD_CUSTOMERS_EDIT, Resources.CMD_CUSTOMERS_EDIT_TOOLTIP, "110", "edit.png", Key.Enter)
-                .AddNewCommand(new DelegateCommand(OnChanageCustomerState, IsSelectedItem), Resources.CMD_CUSTOMERS_CHANGE_STATE, Resources.CMD_CUSTOMERS_CHANGE_STATE_TOOLTIP, "125", "set.png")
+                .AddNewCommand(new DelegateCommand(OnChangeCustomerState, IsSelectedItem), Resources.CMD_CUSTOMERS_CHANGE_STATE, Resources.CMD_CUSTOMERS_CHANGE_STATE_TOOLTIP, "125", "set.png")
                 .AddNewCommand(new DelegateCommand(OnDeleteCustomer, IsSelectedItem), Resources.CMD_CUSTOMERS_DEL, Resources.CMD_CUSTOMERS_DEL_TOOLTIP, "120", "delete.png")
                 .AddNewGroup(Resources.CMD_CUSTOMERS_PRINT, Resources.CMD_CUSTOMERS_PRINT_TOOLTIP, "130", "print.png",
                     new ModuleCommand(Resources.CMD_CUSTOMERS_PRINT_ITEMS, "print.png",
@@ -181,7 +181,7 @@ namespace Ellenia.Core.Gui.Model
         #endregion
 
         #region Zmiana stanu klienta
-        public void OnChanageCustomerState()
+        public void OnChangeCustomerState()
         {
             if (!PersonalDataAccess.IsAuthorized(SelectedItem.Id))
             {

@@ -53,7 +53,7 @@ namespace Ellenia.Core.Gui.Model
 
             if (SelectedItem.Type == 4) // file path
             {
-                if (id == 212)
+                if (id == CoreSettings.CoreIdentifiers.EditorProgram)
                 {
                     result = ShowPath(SelectedItem.Value);
                 }

@@ -78,8 +78,8 @@ namespace Ellenia.Core.Gui.Model.Config
             this.Validate(() => Symbol, x => MultiPoints && String.IsNullOrWhiteSpace(x), "Symbol nie może być pusty");
             this.Validate(() => Name, x => String.IsNullOrWhiteSpace(x), "Nazwa firmy nie może być pusta");
             this.Validate(() => City, x => String.IsNullOrWhiteSpace(x), "Miejscowość nie może być pusta");
-            this.Validate(() => PostCode, x => !IsValidPosCode(x), "Niepoprawny numer kodu pocztowego");
-            this.Validate(() => OwnerPostCode, x => !IsValidPosCode(x), "Niepoprawny numer kodu pocztowego");
+            this.Validate(() => PostCode, x => !IsValidPostCode(x), "Niepoprawny numer kodu pocztowego");
+            this.Validate(() => OwnerPostCode, x => !IsValidPostCode(x), "Niepoprawny numer kodu pocztowego");
             this.Validate(() => Nip, x => !IsValidNip(x), "Nieprawidłowy numer NIP");
             this.Validate(() => Regon, x => !IsValidRegon(x), "Nieprawidłowy numer REGON");
             this.Validate(() => BankAccount, x => !IsValidBankAccount(x), "Nieprawidłowy numer rachunku bankowego");
@@ -228,7 +228,7 @@ namespace Ellenia.Core.Gui.Model.Config
             set { this.SetProperty(ref _regon, value, () => Regon); }
         }
 
-        private bool IsValidPosCode(string value)
+        private bool IsValidPostCode(string value)
         {
             string realValue = GetRealValue(value);
             return String.IsNullOrEmpty(realValue) || realValue.Length >= 5;

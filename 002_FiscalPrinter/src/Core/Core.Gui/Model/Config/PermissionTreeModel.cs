@@ -45,10 +45,10 @@ namespace Ellenia.Core.Gui.Model.Config
         {
             var ret = new List<string>();
 
-            foreach (var revRootModel in _rootPermissions ?? new List<PermissionModel>())
+            foreach (var rootPermission in _rootPermissions ?? new List<PermissionModel>())
             {
-                var revEnabled = FindEnabled(revRootModel);
-                ret.AddRange(revEnabled.Select(x => x.Id));
+                var enabledPermissions = FindEnabled(rootPermission);
+                ret.AddRange(enabledPermissions.Select(x => x.Id));
             }
 
             return ret.ToArray();

@@ -122,8 +122,8 @@ namespace Ellenia.Core.Gui.Model.Config
             dlg.FileOk += (x, y) =>
                 {
                     var fi = new FileInfo(dlg.FileName);
-                    var dld = fi.Directory.FullName + "\\";
-                    if (string.Compare(dld, Folders.TemplatesPath, ignoreCase: true) != 0 && string.Compare(dld, Folders.TemplatesUserPath, ignoreCase: true) != 0)
+                    var directoryPath = fi.Directory.FullName + "\\";
+                    if (string.Compare(directoryPath, Folders.TemplatesPath, ignoreCase: true) != 0 && string.Compare(directoryPath, Folders.TemplatesUserPath, ignoreCase: true) != 0)
                     {
                         MessageBox.ShowError("Szablon musi znajdować się w katalogu szablonów standardowych lub w katalogu szablonów użytkownika.");
                         y.Cancel = true;

@@ -47,9 +47,9 @@ namespace Ellenia.Core.Gui.Model.Customers
 
 	    protected override bool OnValidate(int page)
 	    {
-	        var c = new[] { Item.Name, Item.Pesel, Item.DocNumber }.Count(x => !string.IsNullOrEmpty(x));
+	        var notEmptyItemCount = new[] { Item.Name, Item.Pesel, Item.DocNumber }.Count(x => !string.IsNullOrEmpty(x));
 	        var notEmptyVerifyCount = new[] { Name, Pesel, DocNumber }.Count(x => !string.IsNullOrEmpty(x));
-            var min = Math.Min(c, PersonalDataAuthorizationMethod);
+            var min = Math.Min(notEmptyItemCount, PersonalDataAuthorizationMethod);
             string message = String.Format("Wymagane jest podanie conajmniej {0} identyfikatorów klienta", PersonalDataAuthorizationMethod);
             if (Validate(() => Name, x => string.IsNullOrEmpty(x) && (string.IsNullOrEmpty(Item.Name) || notEmptyVerifyCount < min), message))
             {

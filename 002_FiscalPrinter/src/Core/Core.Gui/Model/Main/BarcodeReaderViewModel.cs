@@ -19,8 +19,8 @@ namespace Ellenia.Core.Gui.Model.Main
         {
             _companyId = companyId;
 
-            _maintenanceService = ServiceLocator.GetService<ISettingsService>();
-            _comPortSetting = _maintenanceService.GetSetting(barcodeComId, _companyId);
+            _settingsService = ServiceLocator.GetService<ISettingsService>();
+            _comPortSetting = _settingsService.GetSetting(barcodeComId, _companyId);
 
             _status = "Brak połączenia";
             
@@ -138,10 +138,10 @@ namespace Ellenia.Core.Gui.Model.Main
             {
                 if (_comPortSetting.ToString() != PortName && _comPortSetting.Items.Any(x => x.Value == PortName))
                 {
-                    KeyValuePair<int, string> portName = _comPortSetting.Items.FirstOrDefault(x => x.Value == PortName);
+                    KeyValuePair<int, string> portItem = _comPortSetting.Items.FirstOrDefault(x => x.Value == PortName);
 
-                    _comPortSetting.IntValue = portName.Key;
-                    _maintenanceService.UpdateSetting(_comPortSetting, _companyId, PrincipalHelper.Identity.Name);
+                    _comPortSetting.IntValue = portItem.Key;
+                    _settingsService.UpdateSetting(_comPortSetting, _companyId, PrincipalHelper.Identity.Name);
                 }
             }
             catch (Exception ex)
@@ -154,7 +154,7 @@ namespace Ellenia.Core.Gui.Model.Main
 
         #region Fields
 
-        private ISettingsService _maintenanceService;
+        private ISettingsService _settingsService;
         private Ellenia.Core.Gui.Barcode.IBarcodeReader _barcodeReader;
         private Setting _comPortSetting;
 

@@ -91,8 +91,6 @@ namespace Ellenia.Core.Gui.Model.Main
 
             if (!Password0Error)
             {
-                IUserService service = ServiceLocator.GetService<IUserService>();
-
                 Password0Error = !Validate(() => Password0, x => !_securityService.Authenticate(Item.Symbol, x, PrincipalHelper.Identity.Company.Id).IsAuthenticated, "Nieprawidłowe hasło!");
                 Password0ToolTip = Password0Error ? "Nieprawidłowe hasło!" : null;
             }

@@ -19,11 +19,11 @@ namespace Ellenia.Core.Gui.Model.Main
         {
             _companyId = companyId;
 
-            _maintenanceService = ServiceLocator.GetService<ISettingsService>();
-            _comPortSetting = _maintenanceService.GetSetting(302, _companyId);
-            _protocolSetting = _maintenanceService.GetSetting(304, _companyId);
-            _technicalZeroSetting = _maintenanceService.GetSetting(305, _companyId);
-            _savePtuMethodSetting = _maintenanceService.GetSetting(314, _companyId);
+            _settingsService = ServiceLocator.GetService<ISettingsService>();
+            _comPortSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterCOM, _companyId);
+            _protocolSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterProtocol, _companyId);
+            _technicalZeroSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterTechnicalZeroSymbol, _companyId);
+            _savePtuMethodSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterSavePtuMethod, _companyId);
 
             _status = "Brak połączenia";
             SaveVisible = false;
@@ -88,11 +88,11 @@ namespace Ellenia.Core.Gui.Model.Main
 
         private void OnPortParameters()
         {
-            Setting baudRateSetting = _maintenanceService.GetSetting(303, _companyId);
-            Setting dataBitsSetting = _maintenanceService.GetSetting(308, _companyId);
-            Setting stopBitsSetting = _maintenanceService.GetSetting(309, _companyId);
-            Setting paritySetting = _maintenanceService.GetSetting(310, _companyId);
-            Setting handshakeSetting = _maintenanceService.GetSetting(311, _companyId);
+            Setting baudRateSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterBaudRate, _companyId);
+            Setting dataBitsSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterDataBits, _companyId);
+            Setting stopBitsSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterStopBits, _companyId);
+            Setting paritySetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterParity, _companyId);
+            Setting handshakeSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterHandshake, _companyId);
 
             PortParametersModel model = new PortParametersModel();
             if (model.Show(baudRateSetting.IntValue, dataBitsSetting.IntValue, stopBitsSetting.IntValue, paritySetting.IntValue, handshakeSetting.IntValue))
@@ -102,7 +102,7 @@ namespace Ellenia.Core.Gui.Model.Main
                     if (setting.IntValue != value)
                     {
                         setting.IntValue = value;
-                        _maintenanceService.UpdateSetting(setting, _companyId, PrincipalHelper.Identity.Name);
+                        _settingsService.UpdateSetting(setting, _companyId, PrincipalHelper.Identity.Name);
                     }
                 };
 
@@ -139,11 +139,11 @@ namespace Ellenia.Core.Gui.Model.Main
         {
             try
             {
-                Setting baudRateSetting = _maintenanceService.GetSetting(303, _companyId);
-                Setting dataBitsSetting = _maintenanceService.GetSetting(308, _companyId);
-                Setting stopBitsSetting = _maintenanceService.GetSetting(309, _companyId);
-                Setting paritySetting = _maintenanceService.GetSetting(310, _companyId);
-                Setting handshakeSetting = _maintenanceService.GetSetting(311, _companyId);
+                Setting baudRateSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterBaudRate, _companyId);
+                Setting dataBitsSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterDataBits, _companyId);
+                Setting stopBitsSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterStopBits, _companyId);
+                Setting paritySetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterParity, _companyId);
+                Setting handshakeSetting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterHandshake, _companyId);
                 
                 _printer = FiscalPrinterManager.GetPrinter(
                         Protocol, PortName,
@@ -243,7 +243,7 @@ namespace Ellenia.Core.Gui.Model.Main
                 CashierViewModel model = new CashierViewModel();
                 if (model.Show(ref name, ref password))
                 {
-                    Setting setting = _maintenanceService.GetSetting(313, _companyId);
+                    Setting setting = _settingsService.GetSetting(CoreSettings.CoreIdentifiers.FiscalPrinterLoginPrint, _companyId);
                     _printer.LoginUser(name, password, setting.BoolValue);
                 }
             }
@@ -381,7 +381,7 @@ namespace Ellenia.Core.Gui.Model.Main
                                 new ReceiptItem()
                                 {
                                     Name = model.Name,
-                                    Quantity = (decimal)model.Quantity,
+                                    Quantity = model.Quantity,
                                     Unit = "szt.",
                                     Price = model.Price,
                                     VAT = model.Vat
@@ -471,16 +471,16 @@ namespace Ellenia.Core.Gui.Model.Main
             {
                 if (_comPortSetting.ToString() != PortName && _comPortSetting.Items.Any(x => x.Value == PortName))
                 {
-                    KeyValuePair<int, string> portName = _comPortSetting.Items.FirstOrDefault(x => x.Value == PortName);
+                    KeyValuePair<int, string> portItem = _comPortSetting.Items.FirstOrDefault(x => x.Value == PortName);
 
-                    _comPortSetting.IntValue = portName.Key;
-                    _maintenanceService.UpdateSetting(_comPortSetting, _companyId, PrincipalHelper.Identity.Name);
+                    _comPortSetting.IntValue = portItem.Key;
+                    _settingsService.UpdateSetting(_comPortSetting, _companyId, PrincipalHelper.Identity.Name);
                 }
 
                 if (_protocolSetting.IntValue != Protocol)
                 {
                     _protocolSetting.IntValue = Protocol;
-                    _maintenanceService.UpdateSetting(_protocolSetting, _companyId, PrincipalHelper.Identity.Name);
+                    _settingsService.UpdateSetting(_protocolSetting, _companyId, PrincipalHelper.Identity.Name);
                 }
             }
             catch (Exception ex)
@@ -493,7 +493,7 @@ namespace Ellenia.Core.Gui.Model.Main
 
         #region Fields
 
-        private ISettingsService _maintenanceService;
+        private ISettingsService _settingsService;
         private IFiscalPrinter _printer;
         private Setting _comPortSetting;
         private Setting _protocolSetting;

@@ -53,14 +53,13 @@ namespace Ellenia.Core.Gui.Model.Schedules
         {
             get
             {
-                var statuses = new Dictionary<int, string>
+                return new Dictionary<int, string>
                     {
                         {0, ""},
                         {1, "Zaplanowane na dziś"},
                         {2, "Tylko zaległe"},
                         {3, "Tylko przyszłe"}
                     };
-                return statuses;
             }
         }
         #endregion
