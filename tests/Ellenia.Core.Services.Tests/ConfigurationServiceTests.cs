@@ -118,7 +118,7 @@ namespace Ellenia.Core.Services.Tests
             var error = Assert.Throws<Exception>(() => _service.UpdateScheme(new Scheme { Name = "Sprzedaż", Type = 2, NumberPrefix = "UP" }, false, 0, "ADM"));
             Assert.StartsWith("Podany prefiks jest już zdefiniowany", error.Message);
 
-            _service.SetAsDafaultScheme(secondId, 0);
+            _service.SetAsDefaultScheme(secondId, 0);
             Assert.False(_service.GetScheme(firstId).IsDefault);
             Assert.True(_service.GetScheme(secondId).IsDefault);
             _service.SetSchemeActivation(firstId, false, 0, "ADM");

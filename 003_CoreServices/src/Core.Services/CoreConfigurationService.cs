@@ -66,8 +66,8 @@ namespace Ellenia.Core.Services
                     result.Add(Restrictions.Eq("NumberPrefix", item.NumberPrefix));
                     result.Add(Restrictions.Not(Restrictions.Eq("Type", item.Type)));
                     result.SetMaxResults(1);
-                    var list = result.UniqueResult<Ellenia.Core.Services.Model.Config.Scheme>();
-                    if ( list != null)
+                    var otherTypeScheme = result.UniqueResult<Ellenia.Core.Services.Model.Config.Scheme>();
+                    if ( otherTypeScheme != null)
                     {
                         throw new Exception("Podany prefiks jest już zdefiniowany w schemacie innego typu! Nie można defionować takich samych prefiksów dla różnych typów schematów.");
                     }
@@ -86,7 +86,7 @@ namespace Ellenia.Core.Services
                         }
                         if (!string.IsNullOrEmpty(userSymbol))
                         {
-                            session.Save(new EventsLog(65, idCompany, userSymbol, string.Format("Modyfikacja schematu operacji: {0}", item.Name)));
+                            session.Save(new EventsLog(EventsLog.CONFIG_SCHEMES_UPDATE, idCompany, userSymbol, string.Format("Modyfikacja schematu operacji: {0}", item.Name)));
                         }
                         txc.Commit();
                         return item.Id;
@@ -117,14 +117,14 @@ namespace Ellenia.Core.Services
                             .SetInt32("id", scheme.Id)
                             .ExecuteUpdate();
                         session.Delete(scheme);
-                        session.Save(new EventsLog(66, idCompany, userSymbol, string.Format("Usunięcie schematu operacji: {0}", scheme.Name)));
+                        session.Save(new EventsLog(EventsLog.CONFIG_SCHEMES_DELETE, idCompany, userSymbol, string.Format("Usunięcie schematu operacji: {0}", scheme.Name)));
                         txc.Commit();
                     }
                 }
             }, "Błąd podczas usuwania danych schematu umowy!");
         }
         
-        public virtual void SetAsDafaultScheme(int id, int companyId)
+        public virtual void SetAsDefaultScheme(int id, int companyId)
         {
             HandleException(() =>
             {
@@ -184,7 +184,7 @@ namespace Ellenia.Core.Services
                         var info = isActive ? "Włączenie" : "Wyłączenie";
                         if (!string.IsNullOrEmpty(userSymbol))
                         {
-                            session.Save(new EventsLog(65, companyId, userSymbol, info + " schematu operacji: " + scheme.Name));
+                            session.Save(new EventsLog(EventsLog.CONFIG_SCHEMES_UPDATE, companyId, userSymbol, info + " schematu operacji: " + scheme.Name));
                         }
                         txc.Commit();
                     }
@@ -265,7 +265,7 @@ namespace Ellenia.Core.Services
                         session.SaveOrUpdate(setting);
                         if (!string.IsNullOrEmpty(userSymbol))
                         {
-                            session.Save(new EventsLog(64, idCompany, userSymbol, string.Format("Modyfikacja ustawienia programu: {0}, Wartość: {1}", setting.Name, setting.ToString())));
+                            session.Save(new EventsLog(EventsLog.CONFIG_SETTINGS_UPDATE, idCompany, userSymbol, string.Format("Modyfikacja ustawienia programu: {0}, Wartość: {1}", setting.Name, setting.ToString())));
                         }
                         txc.Commit();
                     }
@@ -296,7 +296,7 @@ namespace Ellenia.Core.Services
                         {
                             session.SaveOrUpdate(item);
                         }
-                        session.Save(new EventsLog(64, idCompany, userSymbol, "Import ustawień programu"));
+                        session.Save(new EventsLog(EventsLog.CONFIG_SETTINGS_UPDATE, idCompany, userSymbol, "Import ustawień programu"));
                         txc.Commit();
                     }
                 }
@@ -463,7 +463,7 @@ namespace Ellenia.Core.Services
                         session.SaveOrUpdate(item);
                         if (!string.IsNullOrEmpty(userSymbol))
                         {
-                            session.Save(new EventsLog(63, idCompany, userSymbol, "Modyfikacja danych" + (item.IsMain ? " firmy." : " punktu.")));
+                            session.Save(new EventsLog(EventsLog.CONFIG_COMPANY_UPDATE, idCompany, userSymbol, "Modyfikacja danych" + (item.IsMain ? " firmy." : " punktu.")));
                         }
                         txc.Commit();
                         return item.Id;
@@ -529,7 +529,7 @@ namespace Ellenia.Core.Services
                         session.SaveOrUpdate(user);
                         if (!string.IsNullOrEmpty(userSymbol))
                         {
-                            session.Save(new EventsLog(61, IdCompany, userSymbol, string.Format("Modyfikacja danych użytkownika: {0}", user.Symbol)));
+                            session.Save(new EventsLog(EventsLog.CONFIG_USERS_UPDATE, IdCompany, userSymbol, string.Format("Modyfikacja danych użytkownika: {0}", user.Symbol)));
                         }
                         txc.Commit();
                         return user.Id;
@@ -552,7 +552,7 @@ namespace Ellenia.Core.Services
                     using (var txc = session.BeginTransaction())
                     {
                         session.Delete(user);
-                        session.Save(new EventsLog(62, IdCompany, userSymbol, string.Format("Usunięcie danych użytkownika: {0}", user.Symbol)));
+                        session.Save(new EventsLog(EventsLog.CONFIG_USERS_DELETE, IdCompany, userSymbol, string.Format("Usunięcie danych użytkownika: {0}", user.Symbol)));
                         txc.Commit();
                     }
                 }

@@ -219,13 +219,13 @@ namespace Ellenia.Core.Services
                 {
                     client.Open();
 
-                    var request = client.Zaloguj(new BIRService.ZalogujRequest("<BIR_API_KEY>"));
+                    var login = client.Zaloguj(new BIRService.ZalogujRequest("<BIR_API_KEY>"));
 
                     using (new OperationContextScope(client.InnerChannel))
                     {
                         Customer customer = null;
                         var reqProp = new System.ServiceModel.Channels.HttpRequestMessageProperty();
-                        reqProp.Headers.Add("sid", request.ZalogujResult);
+                        reqProp.Headers.Add("sid", login.ZalogujResult);
                         OperationContext.Current.OutgoingMessageProperties[System.ServiceModel.Channels.HttpRequestMessageProperty.Name] = reqProp;
 
                         var searchProp = new BIRService.ParametryWyszukiwania() { Nip = nip };
@@ -239,13 +239,13 @@ namespace Ellenia.Core.Services
                             var regon = doc.SelectSingleNode(".//Regon")?.InnerText;
                             if (regon != null)
                             {
-                                var type = doc.SelectSingleNode(".//Typ").InnerText == "P" ? 2 : 1;
+                                var type = doc.SelectSingleNode(".//Typ").InnerText == "P" ? Customer.COMPANY : Customer.PERSON;
 
                                 customer = new Customer()
                                 {
                                     Type = type,
                                     Nip = nip,
-                                    Pesel = type == 2 ? regon : null,
+                                    Pesel = type == Customer.COMPANY ? regon : null,
                                     Name = doc.SelectSingleNode(".//Nazwa").InnerText,
                                     Address = new Address()
                                     {
@@ -255,7 +255,7 @@ namespace Ellenia.Core.Services
                                     }
                                 };
 
-                                if(type == 1)
+                                if(type == Customer.PERSON)
                                 {
                                     var fizicalReportProp = new BIRService.DanePobierzPelnyRaportRequest(regon, "PublDaneRaportDzialalnoscFizycznejCeidg");
                                     var fizicalReport = client.DanePobierzPelnyRaport(fizicalReportProp);
@@ -305,7 +305,7 @@ namespace Ellenia.Core.Services
                             }
                         }
 
-                        client.Wyloguj(new BIRService.WylogujRequest(request.ZalogujResult));
+                        client.Wyloguj(new BIRService.WylogujRequest(login.ZalogujResult));
                         client.Close();
 
                         return customer;

@@ -112,7 +112,7 @@ namespace Ellenia.Core.Services
                     else
                         session.Save(new EventsLog((int)EventsLog.Enum.Login, idCompany, symbol, "Nieudana próba logowania"));
 
-                    var result = new SecurityContext()
+                    return new SecurityContext()
                     {
                         Id = user?.Id ?? 0,
                         Symbol = user?.Symbol,
@@ -122,8 +122,6 @@ namespace Ellenia.Core.Services
                         Permissions = permission,
                         CompanyId = user?.IdCompany,
                     };
-
-                    return result;
                 }
             }, "Błąd podczas pobierania danych użytkownika programu!");
         }
@@ -165,8 +163,8 @@ namespace Ellenia.Core.Services
                 if (string.IsNullOrEmpty(backupPath))
                     return;
 
-                var dbBackup = TryGetSetting(201, "0").BoolValue;
-                var maxBackups = TryGetSetting(211, "0").IntValue;
+                var dbBackup = TryGetSetting(CoreSettings.CoreIdentifiers.AutoBackups, "0").BoolValue;
+                var maxBackups = TryGetSetting(CoreSettings.CoreIdentifiers.MaxBackups, "0").IntValue;
 
                 if (force || (dbBackup && IsBackupRequired(backupPath, maxBackups)))
                 {
@@ -242,10 +240,9 @@ namespace Ellenia.Core.Services
 
         private DatabaseManager GetDatabaseManager()
         {
-            var cnn = GetConnectionString();
+            var connectionString = GetConnectionString();
             var provider = GetDatabaseUpdatesProvider();
-            var manager = new DatabaseManager(cnn, provider);
-            return manager;
+            return new DatabaseManager(connectionString, provider);
         }
 
 
@@ -350,14 +347,14 @@ namespace Ellenia.Core.Services
         {
             try
             {
-                return GetSetting(202).BoolValue;
+                return GetSetting(CoreSettings.CoreIdentifiers.GetUpdates).BoolValue;
             }
             catch { return false; }
         }
 
         public void ChangeLogRead(int companyId, string version)
         {
-            var setting = GetSetting(209, companyId);
+            var setting = GetSetting(CoreSettings.CoreIdentifiers.LastViewedChangelog, companyId);
             setting.Value = version;
             UpdateSetting(setting, companyId, null);
         }

@@ -7,7 +7,7 @@ namespace Ellenia.Core.Services.Model
         Scheme GetScheme(int schemeId);
         int UpdateScheme(Scheme Item, bool duplicate, int companyId, string userSymbol);
         void DeleteScheme(int id, int companyId, string userSymbol);
-        void SetAsDafaultScheme(int schemeId, int companyId);
+        void SetAsDefaultScheme(int schemeId, int companyId);
         void SetSchemeActivation(int schemeId, bool isActive, int companyId, string userSymbol);
     }
 }
