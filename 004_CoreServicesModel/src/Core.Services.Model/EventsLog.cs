@@ -57,7 +57,7 @@ namespace Ellenia.Core.Services.Model
         {
             get
             {
-                var events = new Dictionary<int, string>
+                return new Dictionary<int, string>
                     {
                         { 0, "" },
                         { LOAN_INSERT, "Umowy - dodawanie" },
@@ -97,7 +97,6 @@ namespace Ellenia.Core.Services.Model
                         { CONFIG_SCHEMES_UPDATE, "Konfiguracja - edycja schematów" },
                         { CONFIG_SCHEMES_DELETE, "Konfiguracja - usuwanie schematów" }
                     };
-                return events;
             }
         }
 

@@ -39,8 +39,8 @@ namespace Ellenia.Core.Services.Model
 
         public static string GetProductName()
         {
-            Assembly a = Assembly.GetEntryAssembly();
-            FileVersionInfo info = FileVersionInfo.GetVersionInfo(a.Location);
+            Assembly entryAssembly = Assembly.GetEntryAssembly();
+            FileVersionInfo info = FileVersionInfo.GetVersionInfo(entryAssembly.Location);
             return info.ProductName;
         }
 

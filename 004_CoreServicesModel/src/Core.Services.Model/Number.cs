@@ -393,41 +393,41 @@ namespace Ellenia.Core.Services.Model
                 return new Number();
             }
 
-            var t = txt.Split(' ');
-            string p = (t.Length > 1) ? t[0] : new string(txt.TakeWhile(c => char.IsLetter(c)).ToArray());
-            string r = txt.Substring(p.Length).Trim();
+            var parts = txt.Split(' ');
+            string prefix = (parts.Length > 1) ? parts[0] : new string(txt.TakeWhile(c => char.IsLetter(c)).ToArray());
+            string rest = txt.Substring(prefix.Length).Trim();
 
-            if (string.IsNullOrEmpty(p))
+            if (string.IsNullOrEmpty(prefix))
             {
-                p = "%";
+                prefix = "%";
             }
 
             Func<string, int, string> Pad = (s, l) => string.IsNullOrEmpty(s) ? "%" : s.PadLeft(l, '0');
 
-            string tR = "";
-            string tA = "";
-            t = r.Split('/');
-            if (t.Length > 2) { tR = Pad(t[2], 4) + "/" + Pad(t[1], 2) + "/" + Pad(t[0], 7) + "/" + p; }
-            else if (t.Length > 1)
+            string rawNumber = "";
+            string alternateRawNumber = "";
+            parts = rest.Split('/');
+            if (parts.Length > 2) { rawNumber = Pad(parts[2], 4) + "/" + Pad(parts[1], 2) + "/" + Pad(parts[0], 7) + "/" + prefix; }
+            else if (parts.Length > 1)
             {
-                if (t[1].Length == 4)
+                if (parts[1].Length == 4)
                 {
-                    tR = Pad(t[1], 2) + "/00/" + Pad(t[0], 7) + "/" + p;
-                    tA = Pad(t[1], 2) + "/" + Pad(t[0], 2) + "/%/" + p;
+                    rawNumber = Pad(parts[1], 2) + "/00/" + Pad(parts[0], 7) + "/" + prefix;
+                    alternateRawNumber = Pad(parts[1], 2) + "/" + Pad(parts[0], 2) + "/%/" + prefix;
                 }
                 else
                 {
-                    tR = "%/" + Pad(t[1], 2) + "/" + Pad(t[0], 7) + "/" + p;
+                    rawNumber = "%/" + Pad(parts[1], 2) + "/" + Pad(parts[0], 7) + "/" + prefix;
                 }
             }
-            else if (t.Length > 0) { tR = "%/%/" + Pad(t[0], 7) + "/" + p; }
-            else { tR = "%/%/%/" + p; }
+            else if (parts.Length > 0) { rawNumber = "%/%/" + Pad(parts[0], 7) + "/" + prefix; }
+            else { rawNumber = "%/%/%/" + prefix; }
 
-            if (!string.IsNullOrEmpty(tA))
+            if (!string.IsNullOrEmpty(alternateRawNumber))
             {
-                alternateNumber = new Number { RawNumber = tA };
+                alternateNumber = new Number { RawNumber = alternateRawNumber };
             }
-            return new Number { RawNumber = tR };
+            return new Number { RawNumber = rawNumber };
         }
 
         public static Number Parse(string txt)

@@ -89,14 +89,14 @@ namespace Ellenia.Core.Services.Model
                     fields = innerClass.GetFields();
                 }
 
-                FieldInfo fieldInfo = typeof(ConfigurationManager).GetField("s_initState",
+                FieldInfo initStateField = typeof(ConfigurationManager).GetField("s_initState",
                                                                             BindingFlags.NonPublic | BindingFlags.Static);
-                FieldInfo fieldInfo2 = typeof(ConfigurationManager).GetField("s_configSystem",
+                FieldInfo configSystemField = typeof(ConfigurationManager).GetField("s_configSystem",
                                                                              BindingFlags.NonPublic | BindingFlags.Static);
-                if (fieldInfo != null && fieldInfo2 != null && fields != null)
+                if (initStateField != null && configSystemField != null && fields != null)
                 {
-                    fieldInfo.SetValue(null, fields[1].GetValue(null));
-                    fieldInfo2.SetValue(null, null);
+                    initStateField.SetValue(null, fields[1].GetValue(null));
+                    configSystemField.SetValue(null, null);
                 }
             }
             catch (Exception e)

@@ -37,7 +37,7 @@ namespace Ellenia.Core.Services.Model
 
         private readonly char[] _parameterMarkers = new[] {'{', '}'};
 
-        private string _templateFile;
+        private string _templateText;
 
         private string _mergedConfig;
 
@@ -134,7 +134,7 @@ namespace Ellenia.Core.Services.Model
         {
             try
             {
-                _templateFile = File.ReadAllText(TemplateFilePath);
+                _templateText = File.ReadAllText(TemplateFilePath);
             }
             catch (Exception e)
             {
@@ -150,7 +150,7 @@ namespace Ellenia.Core.Services.Model
         {
             try
             {
-                _mergedConfig = Regex.Replace(_templateFile, ReplaceParameterRegExpression, m => GetParameter(m.Value));
+                _mergedConfig = Regex.Replace(_templateText, ReplaceParameterRegExpression, m => GetParameter(m.Value));
             }
             catch (Exception e)
             {
@@ -160,9 +160,9 @@ namespace Ellenia.Core.Services.Model
         }
 
         /// <summary>
-        /// Returns a parameter value specified in the itemresult parameter.
+        /// Returns the value of the parameter named in a template placeholder.
         /// </summary>
-        /// <param name="name">An itemresult parameter.</param>
+        /// <param name="name">A template placeholder, e.g. {db_server}.</param>
         /// <returns>Parameter value.</returns>
         private string GetParameter(string name)
         {
